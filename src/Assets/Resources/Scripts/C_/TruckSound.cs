@@ -1,0 +1,38 @@
+using UnityEngine;
+
+public class TruckSound : MonoBehaviour {
+
+	public AudioClip Idle;
+	public AudioClip Move;
+	private AudioSource audio_;
+
+	// Use this for initialization
+	void Awake () {
+		audio_ = GetComponent<AudioSource> ();
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		audio_.volume = GameData.Instance.MasterVolume * GameData.Instance.SoundVolume;
+	}
+
+	void TruckIdling () {
+		if (audio_.clip == Idle) {
+			return;
+		}
+		audio_.clip = Idle;
+		audio_.Play ();
+	}
+
+	void TruckMoving () {
+		if (audio_.clip == Move) {
+			return;
+		}
+		audio_.clip = Move;
+		audio_.Play ();
+	}
+
+	void TruckReving () {
+        SoundEmitter.Instance.PlaySound("NewTools/Truck/Truck_Rev");
+	}
+}
