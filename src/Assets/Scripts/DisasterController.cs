@@ -688,7 +688,7 @@ public class DisasterController : MonoBehaviour
                 if (pathList.Count > 0)
                 {
                     var nodeParam = new IntersectionListParam();
-                    for (int p = 0; p > pathList.Count; p++)
+                    for (int p = 0; p < pathList.Count; p++)
                     {
                         var ip = new IntersectionParam();
                         ip.PathAffected = pathList[p];
@@ -1071,7 +1071,7 @@ public class DisasterController : MonoBehaviour
                 if (pathList.Count > 0)
                 {
                     var nodeParam = new IntersectionListParam();
-                    for (int p = 0; p > pathList.Count; p++)
+                    for (int p = 0; p < pathList.Count; p++)
                     {
                         var ip = new IntersectionParam();
                         ip.PathAffected = pathList[p];
@@ -1472,7 +1472,7 @@ public class DisasterController : MonoBehaviour
                 if (pathList.Count > 0)
                 {
                     var nodeParam = new IntersectionListParam();
-                    for (int p = 0; p > pathList.Count; p++)
+                    for (int p = 0; p < pathList.Count; p++)
                     {
                         var ip = new IntersectionParam();
                         ip.PathAffected = pathList[p];

@@ -272,7 +272,7 @@ public class EscapeTruckLogic : MonoBehaviour
 
             tempWaypoints_ = AStarAlgorithm.Instance
                 .CalculateOptimalReal(out leastTotal, out destination,
-                    start, evac.Value.NodeID, isPersistent: true);
+                    start, evac.Value.NodeID, isVehicle: true);
 
             if (totalDistance > leastTotal)
             {
@@ -288,7 +288,7 @@ public class EscapeTruckLogic : MonoBehaviour
 
                         waypoints_ = AStarAlgorithm.Instance
                             .CalculateOptimalReal(out totalDistance, out destination,
-                                Node.NodeID, furthest, isPersistent: true);
+                                Node.NodeID, furthest, isVehicle: true);
 
                         destID_ = furthest;
                         nextWaypoint_ = 0;

@@ -213,7 +213,7 @@ public class GameData : MonoBehaviour {
         return false;
 	}
 
-	public static bool RadiusScan(Vector2 hitPt, Vector2 colPt, float radius) {
+	public static bool RadiusScan(Vector2 hitPt, Vector2 colPt, float radius = 0.5f) {
 		return (hitPt - colPt).sqrMagnitude <= (radius * radius);
 	}
 

@@ -40,7 +40,7 @@ public class SoundEmitter : MonoBehaviour {
         PlaySound(soundName, 10);
     }
 
-    public GameObject PlayAmbient(string ambientName, float duration, float fadeInDuration , float fadeOutDuration) {
+    public GameObject PlayAmbient(string ambientName, float duration, float fadeInDuration = 0.5f, float fadeOutDuration = 0.5f) {
         if (!ambientDictionary_.ContainsKey(ambientName)) {
             ambientDictionary_.Add(ambientName,
                 Resources.Load<GameObject>(AMBIENT_DIR + ambientName));

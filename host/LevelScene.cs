@@ -1,0 +1,10 @@
+using UnityEngine;
+
+// Scene: Level
+public static class LevelScene
+{
+    public static void Build()
+    {
+        Kit.BeginScene(GameManager.GameState.Title);
+    }
+}
