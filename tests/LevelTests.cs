@@ -1,0 +1,174 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Scene 3: the level loads, starts, evacuates, suffers its hazards and ends (JOBS L1-L4, L8, L10).
+public class LevelTests
+{
+    static MainLevelScript Level
+    {
+        get { return MainLevelScript.Instance; }
+    }
+
+    static BuildingLogic House(float x)
+    {
+        return Object.FindObjectsOfType<BuildingLogic>().First(b => Mathf.Approximately(b.transform.position.x, x));
+    }
+
+    [Fact]
+    public void LoadsTheLevelAndShowsThePreGamePanel()
+    {
+        Play.Start(3);
+        string screen = Play.Do("look");
+
+        Assert.Equal(MainLevelScript.GameState.Explore, Level.CurrentState);
+        Assert.Equal(new[] { 8, 12 }, Level.EvacPoints.Keys.OrderBy(k => k).ToArray());
+        Assert.Equal(9, Level.StupidPoints.Single().NodeID);
+        Assert.Equal(16, Object.FindObjectsOfType<PathScript>().Length);
+        Assert.Equal(AStarAlgorithm.PathType.Water, AStarAlgorithm.Instance.GetPathType(3, 4));
+        Assert.Equal(2, Object.FindObjectsOfType<BuildingLogic>().Length);
+        Assert.NotNull(Level.CommunityCenter);
+        Assert.Contains("Level: Hill Village", screen);
+        Assert.Contains("Population: Population: 13", screen);
+        Assert.Contains("Outsiders: Outsiders: 2", screen);
+        Assert.Contains("Difficulty: BEGINNER", screen);
+        Assert.Contains("Budget: 8000", screen);
+    }
+
+    [Fact]
+    public void ExploreModeLetsTheCameraPan()
+    {
+        Play.Start(3);
+        Play.Do("click Explore");
+        Vector3 before = Camera.main.transform.position;
+        Input.SetMousePosition(new Vector3(1200, 500));
+        Input.PressMouse(0);
+        Engine.Frame();
+        Input.SetMousePosition(new Vector3(900, 500));
+        Engine.Frame();
+        Input.ReleaseMouse(0);
+        Engine.Frame();
+
+        Assert.True(Camera.main.transform.position.x > before.x);
+    }
+
+    [Fact]
+    public void StartFillsTheToolkitAndTheBuildingsAndRunsTheClock()
+    {
+        Play.Start(3);
+        Play.Do("click Road", "click Truck", "click Start", "wait 2");
+
+        Assert.Equal(MainLevelScript.GameState.Game, Level.CurrentState);
+        ToolkitScript toolkit = Object.FindObjectOfType<ToolkitScript>();
+        Assert.Equal(new[] { "Road", "Truck" }, toolkit.ToolList.Take(2).Select(t => t.ReleaseEvent).ToArray());
+        Assert.Equal(15, Object.FindObjectsOfType<VillagerLogic>().Length + 13);
+        Assert.NotEqual("3:00", Level.HUD.TimeText.text);
+        Assert.Equal(15, Level.CurrentPopulation);
+    }
+
+    [Fact]
+    public void EvacuationSendsVillagersToTheEvacPoints()
+    {
+        Play.Start(3);
+        Play.Do("click Start", "click Evacuate", "wait 30");
+
+        Assert.True(Level.ShouldEvacuate);
+        Assert.True(EndGameData.Instance.SavedVillagers > 0);
+        Assert.Equal(15, EndGameData.Instance.SavedVillagers + Level.CurrentPopulation + DeadCount());
+    }
+
+    [Fact]
+    public void TheRedZoneOrderOnlyMovesWhatIsLeftOfTheLine()
+    {
+        Play.Start(3);
+        Play.Do("click Start", "wait 1");
+        Level.RedEvacuateClicked();
+
+        Assert.True(House(-7).IsEvacuated);
+        Assert.False(House(-1).IsEvacuated);
+    }
+
+    [Fact]
+    public void NonSwimmersGoAroundTheWater()
+    {
+        Play.Start(3);
+        Play.Do("click Start", "wait 1");
+        VillagerLogic villager = Object.FindObjectsOfType<VillagerLogic>().First();
+        villager.IsStupid = false;
+        villager.IsSwimmer = false;
+        AStarAlgorithm.Instance.GenerateFakeTime(100.0f);
+        float eta;
+        int firstWater;
+        var route = AStarAlgorithm.Instance.CalculateOptimal(out eta, out firstWater, villager, 3, 12);
+
+        Assert.Equal(12, route.Last());
+        Assert.DoesNotContain(route.Zip(route.Skip(1), (a, b) => a * 100 + b), step => step == 304 || step == 403);
+        Assert.Equal(3, firstWater);
+    }
+
+    [Fact]
+    public void DeathsAreCountedByCause()
+    {
+        Play.Start(3);
+        Play.Do("click Start", "wait 1");
+        Level.RockDestruction(new Vector3(-5, -2.5f), 0.5f);
+        Level.MudFlowCheck(new Vector3(0, -2.5f, 1), new Vector3(2, -2.5f, 1));
+
+        Assert.Equal(1, EndGameData.Instance.VillagersKilledByRock);
+        Assert.Equal(1, EndGameData.Instance.VillagersKilledByMudflow);
+        Assert.Equal(13, Level.CurrentPopulation);
+    }
+
+    [Fact]
+    public void TheTimelineBringsItsHazards()
+    {
+        Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
+        Play.Do("click Start", "wait 42");
+        Assert.True(DisasterController.Instance.IsFallingAsh);
+        Assert.Equal(2, Object.FindObjectsOfType<AshAttachScript>().Length);
+
+        Play.Do("wait 25");
+        Assert.True(House(-7).IsDestroyed);
+        Assert.False(House(-1).IsDestroyed);
+
+        Play.Do("wait 8");
+        Assert.Contains(Object.FindObjectsOfType<ParticlesController>(), fx => fx.name.StartsWith("Mudflow"));
+        Play.Do("wait 30");
+        Assert.Equal(1, OddityJukebox.Instance.CurrentTrackIndex);
+    }
+
+    [Fact]
+    public void TheLevelEndsWhenTheTimeIsOverWithItsFigures()
+    {
+        Play.Start(3);
+        Play.Do("click Start", "wait 185");
+
+        Assert.Equal(MainLevelScript.GameState.End, Level.CurrentState);
+        Assert.Equal(0.0f, Time.timeScale);
+        Assert.True(Level.HUD.ResultPanel.activeSelf);
+        Assert.Contains("Saved: " + EndGameData.Instance.SavedVillagers, Level.HUD.ResultText.text);
+        Assert.Contains("LevelName: Hill Village", Play.Do("look"));
+    }
+
+    [Fact]
+    public void TheLevelEndsWhenNobodyIsLeft()
+    {
+        Play.Start(3);
+        Play.Do("click Start", "click Evacuate", "wait 1");
+        foreach (VillagerLogic villager in Object.FindObjectsOfType<VillagerLogic>())
+        {
+            Level.SaveVillager(villager);
+        }
+        Play.Do("wait 60");
+
+        Assert.Equal(MainLevelScript.GameState.End, Level.CurrentState);
+        Assert.Equal(0, Level.CurrentPopulation);
+    }
+
+    static int DeadCount()
+    {
+        EndGameData data = EndGameData.Instance;
+        return data.VillagersKilledByRock + data.VillagersKilledByMudflow + data.VillagersKilledByPyroflow + data.VillagersKilledByLava
+            + data.VillagersOutOfOxygen + data.PeopleDedInBuildings + data.VillagersKilledByCollapseRoof;
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts a scene through the start's builders, as a fresh run of the game would, and plays commands on it.
+public static class Play
+{
+    public static void Start(int scene, string level = "HillVillage", GameData.DifficultyEnum difficulty = GameData.DifficultyEnum.Easy, int seed = 0)
+    {
+        GameData.LevelFile = level;
+        GameData.Difficulty = difficulty;
+        TutorialManager.InTutorial = false;
+        TutorialManager.CurrentPage = 0;
+        Player.Start(scene, seed);
+        GameData.Instance.ClearTools();
+        GameData.Instance.ClearSuggestion();
+    }
+
+    public static string Do(params string[] lines)
+    {
+        string output = "";
+        foreach (string line in lines)
+        {
+            output += Player.Execute(line);
+        }
+        return output;
+    }
+
+    // the Debug.Log lines printed while running the commands
+    public static List<string> Logged(params string[] lines)
+    {
+        List<string> logged = new List<string>();
+        Action<string> listen = logged.Add;
+        Debug.Logged += listen;
+        try
+        {
+            Do(lines);
+        }
+        finally
+        {
+            Debug.Logged -= listen;
+        }
+        return logged;
+    }
+
+    // a copy of the data folder for tests that save
+    public static string CopyData()
+    {
+        string source = Path.Combine(Application.dataPath, "Resources");
+        string target = Path.Combine(Path.GetTempPath(), "volcano-" + Guid.NewGuid().ToString("N"), "Assets");
+        foreach (string file in Directory.GetFiles(source, "*.json", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(target, "Resources", Path.GetRelativePath(source, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        Application.dataPath = target;
+        return target;
+    }
+}
