@@ -65,6 +65,17 @@ public static class Kit
         return prefab;
     }
 
+    // an effect prefab: a ParticlesController with its ParticleSystem as child 0
+    public static GameObject Effect(string name)
+    {
+        GameObject prefab = Prefab(name, typeof(ParticlesController));
+        ParticleSystem particles = New("Particles", prefab.transform).AddComponent<ParticleSystem>();
+        ParticleSystem.VelocityOverLifetimeModule velocity = particles.velocityOverLifetime;
+        velocity.x = new ParticleSystem.MinMaxCurve(1.0f);
+        Engine.MakePrefab(prefab);
+        return prefab;
+    }
+
     // a prefab the code loads by path (Resources.Load)
     public static GameObject Asset(string path, GameObject prefab)
     {

@@ -154,12 +154,12 @@ public class LevelTests
     public void TheLevelEndsWhenNobodyIsLeft()
     {
         Play.Start(3);
-        Play.Do("click Start", "click Evacuate", "wait 1");
+        Play.Do("click Start", "click Evacuate", "wait 5");
         foreach (VillagerLogic villager in Object.FindObjectsOfType<VillagerLogic>())
         {
             Level.SaveVillager(villager);
         }
-        Play.Do("wait 60");
+        Play.Do("wait 1");
 
         Assert.Equal(MainLevelScript.GameState.End, Level.CurrentState);
         Assert.Equal(0, Level.CurrentPopulation);
