@@ -82,7 +82,7 @@ public static class Player
         {
             if (button.name == name && button.gameObject.activeInHierarchy)
             {
-                button.Click();
+                Engine.Frame(button.Click);
                 Engine.Frame();
                 return "";
             }
@@ -116,8 +116,7 @@ public static class Player
         Vector3 slotPoint = toolkit.CameraUI.WorldToScreenPoint(slot.DragAndDrop.transform.position);
         Input.SetMousePosition(slotPoint);
         Input.PressMouse(0);
-        ExecuteEvents.PointerDown(slot.DragAndDrop.gameObject, slotPoint);
-        Engine.Frame();
+        Engine.Frame(() => ExecuteEvents.PointerDown(slot.DragAndDrop.gameObject, slotPoint));
         Input.SetMousePosition(ScreenPoint(new Vector3(x, y)));
         Engine.Frame();
         Input.ReleaseMouse(0);

@@ -780,7 +780,8 @@ namespace UnityEngine
 
         #region The loop
 
-        public static void Frame()
+        // One frame; the UI events the start passes (clicks, pointer events) are handled in it, before Update, as the EventSystem does.
+        public static void Frame(Action events = null)
         {
             if (inFrame_)
             {
@@ -795,6 +796,17 @@ namespace UnityEngine
                     ApplyScene(pendingScene_);
                 }
                 RunStarts();
+                if (events != null)
+                {
+                    try
+                    {
+                        events();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogError(e.ToString());
+                    }
+                }
                 foreach (Behaviour b in behaviours_.ToArray())
                 {
                     if (b.started_ && b.enabledCalled_ && !b.destroyed_ && IsLive(b.gameObject_))

@@ -479,6 +479,8 @@ public class MainLevelScript : MonoBehaviour
 
         currState_ = GameState.End;
         Time.timeScale = 0.0f;
+        SoundEmitter.Instance.ClearAllSound();
+        SoundEmitter.Instance.ClearAllAmbient();
 
         EndGameData data = EndGameData.Instance;
         data.VolcanoAwarenessLevel = CommunityCenter ? CommunityCenter.EducationLevel : 0;
