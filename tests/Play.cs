@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -15,6 +17,8 @@ public static class Play
         GameData.Difficulty = difficulty;
         TutorialManager.InTutorial = false;
         TutorialManager.CurrentPage = 0;
+        // a fresh run holds no prefabs of an earlier run: the ambient loops SoundEmitter keeps by name would be destroyed ones
+        ((System.Collections.IDictionary)typeof(SoundEmitter).GetField("ambientDictionary_", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         Player.Start(scene, seed);
         GameData.Instance.ClearTools();
         GameData.Instance.ClearSuggestion();
@@ -47,9 +51,37 @@ public static class Play
         return logged;
     }
 
-    // a copy of the data folder for tests that save
+    // the scene index now loaded
+    public static int Scene
+    {
+        get { return SceneManager.GetActiveScene().buildIndex; }
+    }
+
+    // the mouse pressed at one screen point, moved to another over a few frames, then released
+    public static void Swipe(Vector3 from, Vector3 to, Action onPress = null)
+    {
+        Input.SetMousePosition(from);
+        Input.PressMouse(0);
+        Engine.Frame(onPress);
+        for (int i = 1; i <= 4; ++i)
+        {
+            Input.SetMousePosition(Vector3.Lerp(from, to, i / 4.0f));
+            Engine.Frame();
+        }
+        Input.ReleaseMouse(0);
+        Engine.Frame();
+    }
+
+    static string originalDataPath_;
+    static string copy_;
+
+    // a copy of the data folder for tests that save; RestoreData points back at the project's data
     public static string CopyData()
     {
+        if (originalDataPath_ == null)
+        {
+            originalDataPath_ = Application.dataPath;
+        }
         string source = Path.Combine(Application.dataPath, "Resources");
         string target = Path.Combine(Path.GetTempPath(), "volcano-" + Guid.NewGuid().ToString("N"), "Assets");
         foreach (string file in Directory.GetFiles(source, "*.json", SearchOption.AllDirectories))
@@ -59,6 +91,20 @@ public static class Play
             File.Copy(file, copy);
         }
         Application.dataPath = target;
+        copy_ = Path.GetDirectoryName(target);
         return target;
+    }
+
+    public static void RestoreData()
+    {
+        if (originalDataPath_ != null)
+        {
+            Application.dataPath = originalDataPath_;
+        }
+        if (copy_ != null && Directory.Exists(copy_))
+        {
+            Directory.Delete(copy_, true);
+        }
+        copy_ = null;
     }
 }

@@ -234,12 +234,12 @@ public class GameData : MonoBehaviour {
 
     public static bool PointTo2DCapsuleIntersection(Vector2 lineStart, Vector2 lineEnd, Vector2 point, float radius) {
         float rSqr = radius * radius;
-        Vector2 startP = lineStart - point;
+        Vector2 startP = point - lineStart;
         if (startP.sqrMagnitude <= rSqr) {
             return true;
         }
 
-        Vector2 endP = lineEnd - point;
+        Vector2 endP = point - lineEnd;
         if(endP.sqrMagnitude <= rSqr) {
             return true;
         }

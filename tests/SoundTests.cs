@@ -1,0 +1,82 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Sound: pooled effects, ambient loops, the jukebox and the vehicles' sounds (JOBS A1).
+public class SoundTests
+{
+    static GameObject[] Playing(string clip)
+    {
+        return Object.FindObjectsOfType<SoundScript>().Select(s => s.gameObject)
+            .Where(o => o.GetComponent<AudioSource>().clip.name == clip && o.GetComponent<AudioSource>().isPlaying).ToArray();
+    }
+
+    [Fact]
+    public void ButtonSoundsComeFromThePoolAndAreHandedOutAgainOnceTheyEnd()
+    {
+        Play.Start(0);
+        Play.Do("click Difficulty");
+        GameObject first = Assert.Single(Playing("Click"));
+        Assert.True(ObjectPool.Instance.PoolIsExist(Resources.Load<GameObject>("Prefab/Audio/Sound/Click")));
+
+        Play.Do("click Easy");
+        GameObject second = Assert.Single(Playing("Click"), o => o != first);
+
+        Play.Do("wait 1.5");
+        Assert.Empty(Playing("Click"));
+        Assert.False(first.activeSelf);
+        Assert.False(first.GetComponent<GameEntity>().IsEnabled);
+        Assert.True(first != null && second != null);
+
+        Play.Do("click Difficulty");
+        Assert.Same(first, Assert.Single(Playing("Click")));
+    }
+
+    [Fact]
+    public void AnAmbientLoopFadesInThenOutAndIsDestroyedAfterItsDuration()
+    {
+        Play.Start(0);
+        GameObject ambient = SoundEmitter.Instance.PlayAmbient("AshCloud", 2.0f, 0.5f, 0.5f);
+        AudioSource audio = ambient.GetComponent<AudioSource>();
+        float full = GameData.Instance.MasterVolume * GameData.Instance.AmbientVolume;
+
+        Play.Do("wait 0.25");
+        Assert.InRange(audio.volume, 0.2f * full, 0.8f * full);
+        Play.Do("wait 0.5");
+        Assert.Equal(full, audio.volume, 4);
+        Play.Do("wait 1.5");
+        Assert.InRange(audio.volume, 0.2f * full, 0.8f * full);
+        Play.Do("wait 0.5");
+        Assert.True(ambient == null);
+    }
+
+    [Fact]
+    public void TheJukeboxPlaysTheLevelTrackAndSwitchesTracks()
+    {
+        Play.Start(3);
+        OddityJukebox jukebox = OddityJukebox.Instance;
+        Assert.Equal(0, jukebox.CurrentTrackIndex);
+        Assert.Equal("Calm", jukebox.MusicSource.clip.name);
+        Assert.True(jukebox.MusicSource.isPlaying);
+
+        jukebox.PlayTrack(1);
+        Assert.Equal(1, jukebox.CurrentTrackIndex);
+        Assert.Equal("Danger", jukebox.MusicSource.clip.name);
+        jukebox.PlayTrack(2);
+        Assert.Equal(1, jukebox.CurrentTrackIndex);
+    }
+
+    [Fact]
+    public void ATruckRevsWhenItLeaves()
+    {
+        Play.Start(3);
+        Play.Do("click Truck", "click Start", "wait 1", "drag Truck -6 -2", "wait 2");
+        GameObject rev = Resources.Load<GameObject>("Prefab/Audio/Sound/NewTools/Truck/Truck_Rev");
+        Vector3 parked = Object.FindObjectOfType<EscapeTruckLogic>().transform.position;
+        Assert.False(ObjectPool.Instance.PoolIsExist(rev));
+
+        Play.Do("click Evacuate", "wait 15");
+        Assert.True(ObjectPool.Instance.PoolIsExist(rev));
+        Assert.NotEqual(parked, Object.FindObjectOfType<EscapeTruckLogic>().transform.position);
+    }
+}
