@@ -70,9 +70,12 @@ public class LevelTests
     public void EvacuationSendsVillagersToTheEvacPoints()
     {
         Play.Start(3);
-        Play.Do("click Start", "click Evacuate", "wait 30");
-
+        Play.Do("click Start", "click Evacuate", "wait 3");
         Assert.True(Level.ShouldEvacuate);
+        Assert.Contains(Object.FindObjectsOfType<VillagerLogic>(), villager => villager.IsEvacuating
+            && villager.GetComponent<Animator>().CurrentState == villager.AnimationClips.RunClip.name);
+
+        Play.Do("wait 27");
         Assert.True(EndGameData.Instance.SavedVillagers > 0);
         Assert.Equal(15, EndGameData.Instance.SavedVillagers + Level.CurrentPopulation + DeadCount());
     }

@@ -131,6 +131,9 @@ public class SharedTests
         Assert.Equal(1.5f, high, 2);
         Assert.Equal(bird.position.y, bird.position.z);
 
+        // the pool's systems emit 10 particles a second once three have passed: at 3 s and 4 s
+        Assert.All(Object.FindObjectOfType<ParticleFXPool>().ParticleSystemList, fx => Assert.Equal(20, fx.GetComponent<ParticleSystem>().EmittedCount));
+
         StairsLogic stairs = Object.FindObjectOfType<StairsLogic>();
         Play.Do("key D");
         Assert.Equal(new Vector3(5.5f, 0), stairs.transform.position);

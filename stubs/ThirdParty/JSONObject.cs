@@ -14,7 +14,7 @@ public class JSONObject
     // Nesting deeper than this is treated as invalid text (guards the recursive parser).
     private const int MaxParseDepth = 1000;
 
-    public Type type = Type.NULL;
+    private Type type = Type.NULL;
     public List<JSONObject> list;
     public List<string> keys;
     public string str;
@@ -41,7 +41,7 @@ public class JSONObject
         }
     }
 
-    // A NULL-typed node with empty list/keys: it becomes an OBJECT on its first AddField, an ARRAY on its first Add.
+    // A NULL-typed node with empty list/keys: it becomes an OBJECT on its first AddField.
     public static JSONObject Create()
     {
         return new JSONObject { list = new List<JSONObject>(), keys = new List<string>() };
@@ -82,7 +82,7 @@ public class JSONObject
     {
         if (type == Type.ARRAY)
         {
-            Add(obj);
+            list.Add(obj ?? Create(Type.NULL));
             return;
         }
         if (type != Type.OBJECT)
@@ -106,16 +106,6 @@ public class JSONObject
     public void AddField(string name, string val)
     {
         AddField(name, val == null ? Create(Type.NULL) : new JSONObject { type = Type.STRING, str = val });
-    }
-
-    // Appends to an array; a NULL node becomes an ARRAY first.
-    public void Add(JSONObject obj)
-    {
-        if (type != Type.ARRAY)
-        {
-            Reset(Type.ARRAY);
-        }
-        list.Add(obj ?? Create(Type.NULL));
     }
 
     private void Reset(Type t)

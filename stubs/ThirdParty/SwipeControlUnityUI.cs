@@ -5,10 +5,10 @@ using UnityEngine;
 
 public class SwipeControlUnityUI : MonoBehaviour
 {
-    public int StartValue = 0;
+    private int StartValue = 0;
     public int MaxValue = 0;
-    public float PixelsPerUnit = 300f;
-    public float SmoothSpeed = 10f;
+    private float PixelsPerUnit = 300f;
+    private float SmoothSpeed = 10f;
 
     public Vector2 smoothValue;
     public Vector2 currentValue;

@@ -17,7 +17,6 @@ namespace UnityEngine
         static readonly List<Object> pendingDestroy_ = new List<Object>();
         static readonly List<KeyValuePair<Object, double>> delayedDestroy_ = new List<KeyValuePair<Object, double>>();
         static readonly List<Coroutine> coroutines_ = new List<Coroutine>();
-        static int loadDepth_;
         static int deferDepth_;
         static bool inFrame_;
         static int frameSerial_;
@@ -25,11 +24,6 @@ namespace UnityEngine
         internal static int pendingScene_ = -1;
 
         public static float FrameStep { get; set; } = 1f / 30f;
-
-        public static bool Loading
-        {
-            get { return loadDepth_ > 0; }
-        }
 
         #region Lifecycle
 
@@ -536,7 +530,6 @@ namespace UnityEngine
             GameObject go = src.transform_ is RectTransform ? new GameObject(src.name, typeof(RectTransform)) : new GameObject(src.name);
             go.activeSelf_ = src.activeSelf_;
             go.tag = src.tag;
-            go.layer = src.layer;
             map[src] = go;
             map[src.transform_] = go.transform_;
             sources.Add(src.transform_);
@@ -638,22 +631,14 @@ namespace UnityEngine
                 {
                     co.resumeAt_ = Time.time_ + w.seconds_;
                 }
-                else if (y is WaitForSecondsRealtime wr)
-                {
-                    co.resumeAt_ = Time.unscaledTime_ + wr.waitTime;
-                }
                 return;
             }
         }
 
-        static bool Ready(Coroutine co, bool endOfFrame)
+        static bool Ready(Coroutine co)
         {
             object w = co.wait_;
-            if (w is WaitForEndOfFrame)
-            {
-                return endOfFrame;
-            }
-            if (endOfFrame || co.stamp_ == frameSerial_)
+            if (co.stamp_ == frameSerial_)
             {
                 return false;
             }
@@ -661,22 +646,14 @@ namespace UnityEngine
             {
                 return Time.time_ >= co.resumeAt_ - 1e-6;
             }
-            if (w is WaitForSecondsRealtime)
-            {
-                return Time.unscaledTime_ >= co.resumeAt_ - 1e-6;
-            }
             if (w is Coroutine other)
             {
                 return other.done_;
             }
-            if (w is CustomYieldInstruction custom)
-            {
-                return !custom.keepWaiting;
-            }
             return true;
         }
 
-        static void StepCoroutines(bool endOfFrame)
+        static void StepCoroutines()
         {
             foreach (Coroutine co in coroutines_.ToArray())
             {
@@ -692,7 +669,7 @@ namespace UnityEngine
                 bool ready;
                 try
                 {
-                    ready = Ready(co, endOfFrame);
+                    ready = Ready(co);
                 }
                 catch (Exception e)
                 {
@@ -724,23 +701,6 @@ namespace UnityEngine
         internal static void RegisterScene(int index, string name, Action builder)
         {
             scenes_[index] = new SceneEntry { Name = name ?? "", Builder = builder };
-        }
-
-        internal static string SceneName(int index)
-        {
-            return scenes_.TryGetValue(index, out SceneEntry e) ? e.Name : "";
-        }
-
-        internal static int SceneIndex(string name)
-        {
-            foreach (KeyValuePair<int, SceneEntry> pair in scenes_)
-            {
-                if (pair.Value.Name == name)
-                {
-                    return pair.Key;
-                }
-            }
-            return -1;
         }
 
         internal static void RequestScene(int index)
@@ -814,7 +774,7 @@ namespace UnityEngine
                         Call(b, LifeOf(b).Update);
                     }
                 }
-                StepCoroutines(false);
+                StepCoroutines();
                 foreach (Behaviour b in behaviours_.ToArray())
                 {
                     if (b.started_ && b.enabledCalled_ && !b.destroyed_ && IsLive(b.gameObject_))
@@ -829,7 +789,6 @@ namespace UnityEngine
                         b.EngineTick(FrameStep);
                     }
                 }
-                StepCoroutines(true);
                 FlushDestroys();
                 if (pendingScene_ >= 0)
                 {
@@ -841,8 +800,6 @@ namespace UnityEngine
             {
                 Input.EndFrame();
                 Time.time_ += FrameStep * Time.timeScale;
-                Time.unscaledTime_ += FrameStep;
-                Time.frameCount++;
                 inFrame_ = false;
             }
         }
@@ -882,7 +839,6 @@ namespace UnityEngine
 
         public static void Load(Action build)
         {
-            loadDepth_++;
             deferDepth_++;
             try
             {
@@ -890,7 +846,6 @@ namespace UnityEngine
             }
             finally
             {
-                loadDepth_--;
                 deferDepth_--;
                 if (deferDepth_ == 0)
                 {
@@ -915,7 +870,6 @@ namespace UnityEngine
             pendingAwake_.Clear();
             pendingDestroy_.Clear();
             delayedDestroy_.Clear();
-            loadDepth_ = 0;
             deferDepth_ = 0;
             pendingScene_ = -1;
             activeScene_ = 0;
@@ -928,28 +882,11 @@ namespace UnityEngine
             Random.InitState(0);
             Screen.width = 1920;
             Screen.height = 1080;
-            UnityEngine.EventSystems.EventSystem.current = null;
         }
 
         #endregion
 
         #region Queries
-
-        public static IEnumerable<GameObject> LiveObjects
-        {
-            get
-            {
-                List<GameObject> list = new List<GameObject>();
-                foreach (GameObject go in objects_)
-                {
-                    if (IsLive(go))
-                    {
-                        list.Add(go);
-                    }
-                }
-                return list;
-            }
-        }
 
         public static GameObject Find(string name)
         {
@@ -1243,61 +1180,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public abstract class CustomYieldInstruction
-    {
-        public abstract bool keepWaiting { get; }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float waitTime { get; set; }
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitTime = time;
-        }
-
-        // The engine resumes it by unscaled time.
-        public override bool keepWaiting
-        {
-            get { return false; }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate_;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            predicate_ = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !predicate_(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate_;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            predicate_ = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return predicate_(); }
-        }
-    }
-
     #endregion
 }
 
@@ -1306,7 +1188,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int buildIndex { get; internal set; }
-        public string name { get; internal set; }
     }
 
     public static class SceneManager
@@ -1316,20 +1197,9 @@ namespace UnityEngine.SceneManagement
             Engine.RequestScene(sceneBuildIndex);
         }
 
-        public static void LoadScene(string sceneName)
-        {
-            int index = Engine.SceneIndex(sceneName);
-            if (index < 0)
-            {
-                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
-                return;
-            }
-            Engine.RequestScene(index);
-        }
-
         public static Scene GetActiveScene()
         {
-            return new Scene { buildIndex = Engine.activeScene_, name = Engine.SceneName(Engine.activeScene_) };
+            return new Scene { buildIndex = Engine.activeScene_ };
         }
 
         // Engine-side: the start registers a builder per scene index.

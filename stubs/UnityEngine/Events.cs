@@ -17,16 +17,6 @@ namespace UnityEngine.Events
             listeners_.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            listeners_.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners_.Clear();
-        }
-
         public void Invoke()
         {
             foreach (UnityAction call in listeners_.ToArray())
@@ -43,16 +33,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             listeners_.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            listeners_.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners_.Clear();
         }
 
         public void Invoke(T0 arg0)

@@ -14,10 +14,6 @@ namespace UnityEngine
         internal bool pendingAwake_;
         string tag_ = "Untagged";
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, null)
         {
         }
@@ -57,23 +53,11 @@ namespace UnityEngine
             get { return transform_; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public string tag
         {
             get { return tag_; }
             set { tag_ = value ?? "Untagged"; }
         }
-
-        public bool CompareTag(string tag)
-        {
-            return tag_ == tag;
-        }
-
-        public int layer { get; set; }
 
         public bool activeSelf
         {
@@ -138,16 +122,14 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                Type t = req.m_Type0;
+                if (t == typeof(RectTransform))
                 {
-                    if (t == typeof(RectTransform))
-                    {
-                        EnsureRectTransform();
-                    }
-                    else if (t != null && t != componentType && GetComponent(t) == null)
-                    {
-                        AddComponent(t);
-                    }
+                    EnsureRectTransform();
+                }
+                else if (t != null && t != componentType && GetComponent(t) == null)
+                {
+                    AddComponent(t);
                 }
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
@@ -240,16 +222,6 @@ namespace UnityEngine
                 Collect(transform_, includeInactive, list, true);
             }
             return list.Count > 0 ? list[0] : default(T);
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-        {
-            List<T> list = new List<T>();
-            if (includeInactive || activeInHierarchy)
-            {
-                Collect(transform_, includeInactive, list, false);
-            }
-            return list.ToArray();
         }
 
         static bool Collect<T>(Transform t, bool includeInactive, List<T> into, bool firstOnly)

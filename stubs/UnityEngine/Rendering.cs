@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): not Unity's code; just enough for the game's scripts to run here.
 // Placeholders for rendering, art and sound: they hold their values and draw or play nothing.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -10,7 +9,6 @@ namespace UnityEngine
     public class Material : Object
     {
         [SerializeField] Vector2 mainTextureScale_ = Vector2.one;
-        [SerializeField] Color color_ = Color.white;
 
         public Material()
         {
@@ -21,7 +19,6 @@ namespace UnityEngine
             if (source != null)
             {
                 mainTextureScale_ = source.mainTextureScale_;
-                color_ = source.color_;
                 name = source.name;
             }
         }
@@ -31,27 +28,12 @@ namespace UnityEngine
             get { return mainTextureScale_; }
             set { mainTextureScale_ = value; }
         }
-
-        public Color color
-        {
-            get { return color_; }
-            set { color_ = value; }
-        }
     }
 
     public class Renderer : Component
     {
-        [SerializeField] internal bool enabled_ = true;
         [SerializeField] Material material_;
-        [SerializeField] int sortingOrder_;
-        [SerializeField] string sortingLayerName_ = "Default";
         bool ownsMaterial_;
-
-        public bool enabled
-        {
-            get { return enabled_; }
-            set { enabled_ = value; }
-        }
 
         // The renderer's own instance, copied from the shared material on first use.
         public Material material
@@ -65,33 +47,6 @@ namespace UnityEngine
                 }
                 return material_;
             }
-            set
-            {
-                material_ = value;
-                ownsMaterial_ = true;
-            }
-        }
-
-        public Material sharedMaterial
-        {
-            get { return material_; }
-            set
-            {
-                material_ = value;
-                ownsMaterial_ = false;
-            }
-        }
-
-        public int sortingOrder
-        {
-            get { return sortingOrder_; }
-            set { sortingOrder_ = value; }
-        }
-
-        public string sortingLayerName
-        {
-            get { return sortingLayerName_; }
-            set { sortingLayerName_ = value; }
         }
     }
 
@@ -122,8 +77,6 @@ namespace UnityEngine
     {
         [SerializeField] Sprite sprite_;
         [SerializeField] Color color_ = Color.white;
-        [SerializeField] bool flipX_;
-        [SerializeField] bool flipY_;
 
         public Sprite sprite
         {
@@ -136,35 +89,16 @@ namespace UnityEngine
             get { return color_; }
             set { color_ = value; }
         }
-
-        public bool flipX
-        {
-            get { return flipX_; }
-            set { flipX_ = value; }
-        }
-
-        public bool flipY
-        {
-            get { return flipY_; }
-            set { flipY_ = value; }
-        }
     }
 
     public class TextMesh : Component
     {
         [SerializeField] string text_ = "";
-        [SerializeField] Color color_ = Color.white;
 
         public string text
         {
             get { return text_; }
             set { text_ = value; }
-        }
-
-        public Color color
-        {
-            get { return color_; }
-            set { color_ = value; }
         }
     }
 
@@ -172,24 +106,11 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         [SerializeField] float orthographicSize_ = 5f;
-        [SerializeField] float depth_;
-
-        public bool orthographic
-        {
-            get { return true; }
-            set { }
-        }
 
         public float orthographicSize
         {
             get { return orthographicSize_; }
             set { orthographicSize_ = value; }
-        }
-
-        public float depth
-        {
-            get { return depth_; }
-            set { depth_ = value; }
         }
 
         public float aspect
@@ -264,10 +185,6 @@ namespace UnityEngine
     {
         [SerializeField] float length_;
 
-        public AnimationClip()
-        {
-        }
-
         // Engine-side: a placeholder clip of that length in seconds.
         public AnimationClip(float length)
         {
@@ -280,11 +197,10 @@ namespace UnityEngine
         }
     }
 
-    // Records what it is told to play; animates nothing.
+    // Animates nothing.
     public class Animator : Behaviour
     {
         [SerializeField] RuntimeAnimatorController runtimeAnimatorController_;
-        [SerializeField] float speed_ = 1f;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -292,47 +208,12 @@ namespace UnityEngine
             set { runtimeAnimatorController_ = value; }
         }
 
-        public float speed
-        {
-            get { return speed_; }
-            set { speed_ = value; }
-        }
-
-        // Engine-side: the last state name given to Play.
+        // engine-side: the state last played
         public string CurrentState { get; private set; }
-
-        // Engine-side: the parameters set through SetBool/SetTrigger/SetFloat/SetInteger.
-        public Dictionary<string, object> Parameters { get; } = new Dictionary<string, object>();
 
         public void Play(string stateName)
         {
             CurrentState = stateName;
-        }
-
-        public void Play(string stateName, int layer)
-        {
-            CurrentState = stateName;
-        }
-
-        public void SetBool(string name, bool value) => Parameters[name] = value;
-        public void SetFloat(string name, float value) => Parameters[name] = value;
-        public void SetInteger(string name, int value) => Parameters[name] = value;
-        public void SetTrigger(string name) => Parameters[name] = true;
-        public void ResetTrigger(string name) => Parameters.Remove(name);
-
-        public bool GetBool(string name)
-        {
-            return Parameters.TryGetValue(name, out object v) && v is bool b && b;
-        }
-
-        public float GetFloat(string name)
-        {
-            return Parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        }
-
-        public int GetInteger(string name)
-        {
-            return Parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
         }
     }
 
@@ -374,14 +255,12 @@ namespace UnityEngine
         }
     }
 
-    // Plays for its clip's length in real (unscaled) frame time times pitch; makes no sound.
+    // Plays for its clip's length in real (unscaled) frame time; makes no sound.
     public class AudioSource : Behaviour
     {
         [SerializeField] AudioClip clip_;
         [SerializeField] float volume_ = 1f;
-        [SerializeField] float pitch_ = 1f;
         [SerializeField] bool loop_;
-        [SerializeField] bool playOnAwake_ = true;
         bool playing_;
         float time_;
 
@@ -397,22 +276,10 @@ namespace UnityEngine
             set { volume_ = Mathf.Clamp01(value); }
         }
 
-        public float pitch
-        {
-            get { return pitch_; }
-            set { pitch_ = value; }
-        }
-
         public bool loop
         {
             get { return loop_; }
             set { loop_ = value; }
-        }
-
-        public bool playOnAwake
-        {
-            get { return playOnAwake_; }
-            set { playOnAwake_ = value; }
         }
 
         public bool isPlaying
@@ -431,9 +298,6 @@ namespace UnityEngine
             get { return clip_ != null ? (int)(time_ * clip_.frequency) : 0; }
             set { time = clip_ != null && clip_.frequency > 0 ? (float)value / clip_.frequency : 0f; }
         }
-
-        // Engine-side: the clips given to PlayOneShot.
-        public List<AudioClip> OneShots { get; } = new List<AudioClip>();
 
         public void Play()
         {
@@ -454,32 +318,9 @@ namespace UnityEngine
             time_ = 0f;
         }
 
-        public void Pause()
-        {
-            playing_ = false;
-        }
-
-        public void UnPause()
-        {
-            if (clip_ != null)
-            {
-                playing_ = true;
-            }
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
-            OneShots.Add(clip);
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            OneShots.Add(clip);
-        }
-
         internal override void EngineEnable()
         {
-            if (playOnAwake_ && clip_ != null)
+            if (clip_ != null)
             {
                 Play();
             }
@@ -497,7 +338,7 @@ namespace UnityEngine
                 return;
             }
             float length = clip_.length;
-            time_ += unscaledDelta * Math.Abs(pitch_);
+            time_ += unscaledDelta;
             if (time_ >= length - 1e-5f)
             {
                 if (loop_ && length > 0f)
@@ -520,31 +361,12 @@ namespace UnityEngine
     public enum ParticleSystemCurveMode
     {
         Constant = 0,
-        Curve = 1,
-        TwoCurves = 2,
         TwoConstants = 3,
     }
 
     public enum ParticleSystemGradientMode
     {
-        Color = 0,
         Gradient = 1,
-        TwoColors = 2,
-        TwoGradients = 3,
-        RandomColor = 4,
-    }
-
-    [Serializable]
-    public struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-
-        public GradientColorKey(Color col, float time)
-        {
-            color = col;
-            this.time = time;
-        }
     }
 
     [Serializable]
@@ -563,25 +385,11 @@ namespace UnityEngine
     [Serializable]
     public class Gradient
     {
-        [SerializeField] GradientColorKey[] colorKeys_ = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         [SerializeField] GradientAlphaKey[] alphaKeys_ = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])colorKeys_.Clone(); }
-            set { colorKeys_ = value != null ? (GradientColorKey[])value.Clone() : new GradientColorKey[0]; }
-        }
 
         public GradientAlphaKey[] alphaKeys
         {
             get { return (GradientAlphaKey[])alphaKeys_.Clone(); }
-            set { alphaKeys_ = value != null ? (GradientAlphaKey[])value.Clone() : new GradientAlphaKey[0]; }
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
         }
     }
 
@@ -592,22 +400,11 @@ namespace UnityEngine
         [SerializeField] MinMaxCurve startLifetime_ = 5f;
         [SerializeField] MinMaxCurve startSpeed_ = 5f;
         [SerializeField] MinMaxCurve startSize_ = 1f;
-        [SerializeField] MinMaxGradient startColor_ = Color.white;
-        [SerializeField] bool loop_ = true;
-        [SerializeField] float simulationSpeed_ = 1f;
         [SerializeField] MinMaxCurve rateOverTime_ = 10f;
-        [SerializeField] bool emissionEnabled_ = true;
         [SerializeField] float shapeRadius_ = 1f;
         [SerializeField] Vector3 shapeScale_ = Vector3.one;
-        [SerializeField] bool shapeEnabled_ = true;
         [SerializeField] MinMaxCurve velocityX_;
-        [SerializeField] MinMaxCurve velocityY_;
-        [SerializeField] MinMaxCurve velocityZ_;
-        [SerializeField] bool velocityEnabled_;
         [SerializeField] MinMaxGradient colorOverLifetime_ = new Gradient();
-        [SerializeField] bool colorEnabled_;
-        bool playing_;
-        int particleCount_;
 
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
@@ -615,38 +412,12 @@ namespace UnityEngine
         public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule(this);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
 
-        public bool isPlaying
-        {
-            get { return playing_; }
-        }
-
-        public int particleCount
-        {
-            get { return particleCount_; }
-        }
-
-        // Engine-side: every particle emitted through Emit since creation.
+        // engine-side: particles emitted so far
         public int EmittedCount { get; private set; }
 
         public void Emit(int count)
         {
-            particleCount_ += count;
             EmittedCount += count;
-        }
-
-        public void Play()
-        {
-            playing_ = true;
-        }
-
-        public void Stop()
-        {
-            playing_ = false;
-        }
-
-        public void Clear()
-        {
-            particleCount_ = 0;
         }
 
         [Serializable]
@@ -663,17 +434,9 @@ namespace UnityEngine
                 constantMax_ = constant;
             }
 
-            public MinMaxCurve(float min, float max)
-            {
-                mode_ = ParticleSystemCurveMode.TwoConstants;
-                constantMin_ = min;
-                constantMax_ = max;
-            }
-
             public ParticleSystemCurveMode mode
             {
                 get { return mode_; }
-                set { mode_ = value; }
             }
 
             public float constant
@@ -685,13 +448,11 @@ namespace UnityEngine
             public float constantMin
             {
                 get { return constantMin_; }
-                set { constantMin_ = value; }
             }
 
             public float constantMax
             {
                 get { return constantMax_; }
-                set { constantMax_ = value; }
             }
 
             public static implicit operator MinMaxCurve(float constant)
@@ -705,43 +466,21 @@ namespace UnityEngine
         {
             [SerializeField] ParticleSystemGradientMode mode_;
             [SerializeField] Gradient gradient_;
-            [SerializeField] Color color_;
-
-            public MinMaxGradient(Color color)
-            {
-                mode_ = ParticleSystemGradientMode.Color;
-                gradient_ = null;
-                color_ = color;
-            }
 
             public MinMaxGradient(Gradient gradient)
             {
                 mode_ = ParticleSystemGradientMode.Gradient;
                 gradient_ = gradient;
-                color_ = Color.white;
             }
 
             public ParticleSystemGradientMode mode
             {
                 get { return mode_; }
-                set { mode_ = value; }
             }
 
             public Gradient gradient
             {
                 get { return gradient_; }
-                set { gradient_ = value; }
-            }
-
-            public Color color
-            {
-                get { return color_; }
-                set { color_ = value; }
-            }
-
-            public static implicit operator MinMaxGradient(Color color)
-            {
-                return new MinMaxGradient(color);
             }
 
             public static implicit operator MinMaxGradient(Gradient gradient)
@@ -761,11 +500,8 @@ namespace UnityEngine
 
             public float duration { get => ps_.duration_; set => ps_.duration_ = value; }
             public MinMaxCurve startLifetime { get => ps_.startLifetime_; set => ps_.startLifetime_ = value; }
-            public MinMaxCurve startSpeed { get => ps_.startSpeed_; set => ps_.startSpeed_ = value; }
+            public MinMaxCurve startSpeed => ps_.startSpeed_;
             public MinMaxCurve startSize { get => ps_.startSize_; set => ps_.startSize_ = value; }
-            public MinMaxGradient startColor { get => ps_.startColor_; set => ps_.startColor_ = value; }
-            public bool loop { get => ps_.loop_; set => ps_.loop_ = value; }
-            public float simulationSpeed { get => ps_.simulationSpeed_; set => ps_.simulationSpeed_ = value; }
         }
 
         public struct EmissionModule
@@ -777,7 +513,6 @@ namespace UnityEngine
                 ps_ = ps;
             }
 
-            public bool enabled { get => ps_.emissionEnabled_; set => ps_.emissionEnabled_ = value; }
             public MinMaxCurve rateOverTime { get => ps_.rateOverTime_; set => ps_.rateOverTime_ = value; }
         }
 
@@ -790,7 +525,6 @@ namespace UnityEngine
                 ps_ = ps;
             }
 
-            public bool enabled { get => ps_.shapeEnabled_; set => ps_.shapeEnabled_ = value; }
             public float radius { get => ps_.shapeRadius_; set => ps_.shapeRadius_ = value; }
             public Vector3 scale { get => ps_.shapeScale_; set => ps_.shapeScale_ = value; }
         }
@@ -804,10 +538,7 @@ namespace UnityEngine
                 ps_ = ps;
             }
 
-            public bool enabled { get => ps_.velocityEnabled_; set => ps_.velocityEnabled_ = value; }
             public MinMaxCurve x { get => ps_.velocityX_; set => ps_.velocityX_ = value; }
-            public MinMaxCurve y { get => ps_.velocityY_; set => ps_.velocityY_ = value; }
-            public MinMaxCurve z { get => ps_.velocityZ_; set => ps_.velocityZ_ = value; }
         }
 
         public struct ColorOverLifetimeModule
@@ -819,8 +550,7 @@ namespace UnityEngine
                 ps_ = ps;
             }
 
-            public bool enabled { get => ps_.colorEnabled_; set => ps_.colorEnabled_ = value; }
-            public MinMaxGradient color { get => ps_.colorOverLifetime_; set => ps_.colorOverLifetime_ = value; }
+            public MinMaxGradient color => ps_.colorOverLifetime_;
         }
     }
 

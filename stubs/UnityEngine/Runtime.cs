@@ -9,11 +9,8 @@ namespace UnityEngine
     public static class Time
     {
         internal static double time_;
-        internal static double unscaledTime_;
 
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static int frameCount { get; internal set; }
 
         public static float deltaTime
         {
@@ -25,31 +22,15 @@ namespace UnityEngine
             get { return Engine.FrameStep; }
         }
 
-        public static float time
-        {
-            get { return (float)time_; }
-        }
-
-        public static float unscaledTime
-        {
-            get { return (float)unscaledTime_; }
-        }
-
         internal static void ResetState()
         {
             time_ = 0.0;
-            unscaledTime_ = 0.0;
             timeScale = 1f;
-            fixedDeltaTime = 0.02f;
-            frameCount = 0;
         }
     }
 
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
         Return = 13,
         Escape = 27,
         Space = 32,
@@ -89,16 +70,10 @@ namespace UnityEngine
         X = 120,
         Y = 121,
         Z = 122,
-        Delete = 127,
         UpArrow = 273,
         DownArrow = 274,
         RightArrow = 275,
         LeftArrow = 276,
-        LeftShift = 304,
-        LeftControl = 306,
-        Mouse0 = 323,
-        Mouse1 = 324,
-        Mouse2 = 325,
     }
 
     // The start drives the input state (engine-side: SetMousePosition, PressMouse, ReleaseMouse, PressKey).
@@ -108,31 +83,17 @@ namespace UnityEngine
         static readonly HashSet<int> mouseHeld_ = new HashSet<int>();
         static readonly HashSet<int> mouseDown_ = new HashSet<int>();
         static readonly HashSet<int> mouseUp_ = new HashSet<int>();
-        static readonly HashSet<KeyCode> keyHeld_ = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> keyDown_ = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> keyUp_ = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition
         {
             get { return mousePosition_; }
         }
 
-        public static int touchCount
-        {
-            get { return 0; }
-        }
-
         public static bool GetKeyDown(KeyCode key) => keyDown_.Contains(key);
-        public static bool GetKey(KeyCode key) => keyHeld_.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => keyUp_.Contains(key);
         public static bool GetMouseButtonDown(int button) => mouseDown_.Contains(button);
         public static bool GetMouseButton(int button) => mouseHeld_.Contains(button);
         public static bool GetMouseButtonUp(int button) => mouseUp_.Contains(button);
-
-        public static float GetAxis(string axisName)
-        {
-            return 0f;
-        }
 
         public static void SetMousePosition(Vector3 screenPos)
         {
@@ -151,21 +112,15 @@ namespace UnityEngine
             mouseHeld_.Remove(button);
         }
 
-        // Down this frame and held during it; released at the frame's end.
+        // Down this frame; released at the frame's end.
         public static void PressKey(KeyCode key)
         {
             keyDown_.Add(key);
-            keyHeld_.Add(key);
         }
 
         internal static void EndFrame()
         {
-            foreach (KeyCode key in keyDown_)
-            {
-                keyHeld_.Remove(key);
-            }
             keyDown_.Clear();
-            keyUp_.Clear();
             mouseDown_.Clear();
             mouseUp_.Clear();
         }
@@ -176,9 +131,7 @@ namespace UnityEngine
             mouseHeld_.Clear();
             mouseDown_.Clear();
             mouseUp_.Clear();
-            keyHeld_.Clear();
             keyDown_.Clear();
-            keyUp_.Clear();
         }
     }
 
@@ -203,11 +156,6 @@ namespace UnityEngine
             return rng_.Next() / (double)(int.MaxValue - 1);
         }
 
-        public static float value
-        {
-            get { return (float)Unit(); }
-        }
-
         public static float Range(float min, float max)
         {
             return min + (max - min) * (float)Unit();
@@ -229,23 +177,15 @@ namespace UnityEngine
         }
     }
 
-    // Every message is one line on Debug.Output and raised through Debug.Logged.
+    // Every message is one line on the console and raised through Debug.Logged.
     public static class Debug
     {
-        static TextWriter output_;
-
-        public static TextWriter Output
-        {
-            get { return output_ ?? Console.Out; }
-            set { output_ = value; }
-        }
-
         public static event Action<string> Logged;
 
         static void Write(string line)
         {
-            Output.WriteLine(line);
-            Output.Flush();
+            Console.Out.WriteLine(line);
+            Console.Out.Flush();
             Logged?.Invoke(line);
         }
 
@@ -255,34 +195,8 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write(Text(message));
-        public static void Log(object message, Object context) => Write(Text(message));
         public static void LogWarning(object message) => Write("Warning: " + Text(message));
-        public static void LogWarning(object message, Object context) => Write("Warning: " + Text(message));
         public static void LogError(object message) => Write("Error: " + Text(message));
-        public static void LogError(object message, Object context) => Write("Error: " + Text(message));
-        public static void LogException(Exception exception) => Write("Error: " + Text(exception));
-        public static void LogFormat(string format, params object[] args) => Write(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write("Warning: " + string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error: " + string.Format(format, args));
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-        {
-        }
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-        {
-        }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
-        {
-        }
     }
 
     // Gizmos draw nothing here.
@@ -296,21 +210,6 @@ namespace UnityEngine
         public static void DrawWireSphere(Vector3 center, float radius)
         {
         }
-        public static void DrawSphere(Vector3 center, float radius)
-        {
-        }
-        public static void DrawWireCube(Vector3 center, Vector3 size)
-        {
-        }
-        public static void DrawCube(Vector3 center, Vector3 size)
-        {
-        }
-        public static void DrawIcon(Vector3 center, string name)
-        {
-        }
-        public static void DrawIcon(Vector3 center, string name, bool allowScaling)
-        {
-        }
     }
 
     public static class Application
@@ -319,12 +218,9 @@ namespace UnityEngine
 
         public static bool isQuitRequested { get; internal set; }
 
-        public static event Action quitting;
-
         public static void Quit()
         {
             isQuitRequested = true;
-            quitting?.Invoke();
         }
 
         // Defaults to src/Assets of the checkout, found above the build output.
@@ -425,11 +321,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static Object Load(string path)
-        {
-            return Load<Object>(path);
         }
 
         // Exact path first, else matched case-insensitively part by part.

@@ -37,12 +37,6 @@ namespace UnityEngine
             set { localScale_ = value; }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation_.eulerAngles; }
-            set { localRotation_ = Quaternion.Euler(value); }
-        }
-
         public Vector3 position
         {
             get { return parent_ == null ? localPosition_ : parent_.TransformPoint(localPosition_); }
@@ -66,12 +60,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         // Product of the local scales up the hierarchy (rotation with non-uniform scale is approximated).
         public Vector3 lossyScale
         {
@@ -84,21 +72,6 @@ namespace UnityEngine
                 }
                 return s;
             }
-        }
-
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
-
-        public Vector3 forward
-        {
-            get { return rotation * Vector3.forward; }
         }
 
         public Vector3 TransformPoint(Vector3 point)
@@ -130,16 +103,6 @@ namespace UnityEngine
             return new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
         }
 
-        public void Translate(Vector3 translation)
-        {
-            position += rotation * translation;
-        }
-
-        public void Translate(float x, float y, float z)
-        {
-            Translate(new Vector3(x, y, z));
-        }
-
         #endregion
 
         #region Hierarchy
@@ -147,7 +110,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return parent_; }
-            set { SetParent(value, true); }
         }
 
         public Transform root
@@ -263,48 +225,6 @@ namespace UnityEngine
             return cur;
         }
 
-        public int GetSiblingIndex()
-        {
-            if (parent_ != null)
-            {
-                return parent_.children_.IndexOf(this);
-            }
-            int i = 0;
-            foreach (GameObject go in Engine.LiveObjects)
-            {
-                if (go.transform_.parent_ == null)
-                {
-                    if (ReferenceEquals(go, gameObject_))
-                    {
-                        return i;
-                    }
-                    i++;
-                }
-            }
-            return 0;
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parent_ == null)
-            {
-                return;
-            }
-            List<Transform> list = parent_.children_;
-            list.Remove(this);
-            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
         public IEnumerator GetEnumerator()
         {
             return children_.ToArray().GetEnumerator();
@@ -326,26 +246,10 @@ namespace UnityEngine
             get { return sizeDelta_; }
             set { sizeDelta_ = value; }
         }
-
-        // Pivot at the centre: the rect spans -size/2 .. size/2.
-        public Rect rect
-        {
-            get { return new Rect(-sizeDelta_.x * 0.5f, -sizeDelta_.y * 0.5f, sizeDelta_.x, sizeDelta_.y); }
-        }
-
-        public Vector2 anchoredPosition
-        {
-            get { return new Vector2(localPosition_.x, localPosition_.y); }
-            set { localPosition_ = new Vector3(value.x, value.y, localPosition_.z); }
-        }
     }
 
     public class UnityException : System.Exception
     {
-        public UnityException()
-        {
-        }
-
         public UnityException(string message) : base(message)
         {
         }
