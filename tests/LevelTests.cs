@@ -168,6 +168,27 @@ public class LevelTests
         Assert.Equal(0, Level.CurrentPopulation);
     }
 
+    [Fact]
+    public void TheRedLineStandsOnTheZoneAndAWeakVillagerBlinks()
+    {
+        Play.Start(3);
+        Play.Do("click Start", "wait 1");
+        Camera ui = Level.CameraControl.CameraUI;
+        Assert.Equal(Camera.main.WorldToScreenPoint(new Vector3(DisasterController.Instance.ZoneSeperation, 0)).x,
+            ui.WorldToScreenPoint(Level.TheRedLine.transform.position).x, 1);
+
+        VillagerLogic villager = Object.FindObjectsOfType<VillagerLogic>().First();
+        SpriteRenderer renderer = villager.GetComponent<SpriteRenderer>();
+        villager.Health = GameData.Instance.VillagerData.WarnHealth - 1;
+        float lowest = 1.0f;
+        for (int i = 0; i < 15; ++i)
+        {
+            Engine.Frame();
+            lowest = Mathf.Min(lowest, renderer.color.a);
+        }
+        Assert.True(lowest < 0.5f);
+    }
+
     static int DeadCount()
     {
         EndGameData data = EndGameData.Instance;
