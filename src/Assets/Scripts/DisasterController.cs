@@ -112,7 +112,7 @@ public class DisasterController : MonoBehaviour
             firstRockTime_ = float.MaxValue;
             foreach(var rp in RockSet)
             {
-                firstRockTime_ = firstRockTime_ > rp.FallTime ?
+                firstRockTime_ = firstRockTime_ < rp.FallTime ?
                     firstRockTime_ : rp.FallTime;
             }
         }
@@ -142,7 +142,7 @@ public class DisasterController : MonoBehaviour
                     }
                     else
                     {
-                        firstRockTime_ = firstRockTime_ > rp.FallTime ?
+                        firstRockTime_ = firstRockTime_ < rp.FallTime ?
                     firstRockTime_ : rp.FallTime;
                     }
                 }
