@@ -85,20 +85,13 @@ public static class EditorScene
         // the canvas: camera drag, save and load, the panel dropdown and its panels
         EditorCamControl drag = Kit.Make<EditorCamControl>("CamDrag", canvas);
         drag.gameObject.AddComponent<Image>().sprite = background;
+        drag.GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
         drag.MainCamTransform = cam.transform;
         drag.MinClamp = new Vector3(0.0f, -2.0f);
         drag.MaxClamp = new Vector3(0.0f, 2.0f);
         drag.BackgroundRatio = background;
-        Kit.Btn("Save", () =>
-        {
-            EditorController.Instance.Save();
-            MarketEditorController.Instance.Save();
-        }, canvas);
-        Kit.Btn("Load", () =>
-        {
-            EditorController.Instance.Load();
-            MarketEditorController.Instance.Load();
-        }, canvas);
+        Kit.Btn("Save", controller.Save, canvas);
+        Kit.Btn("Load", controller.Load, canvas);
 
         EditorCanvas editorCanvas = canvas.gameObject.AddComponent<EditorCanvas>();
         Dropdown dropdown = Kit.Make<Dropdown>("PanelDropdown", canvas);
@@ -117,5 +110,8 @@ public static class EditorScene
         Kit.Btn("CreateNode", paths.CreateNode, pathPanel);
         Kit.Btn("RefreshPaths", paths.RefreshPath, pathPanel);
         Kit.Btn("TidyPaths", paths.TidyPaths, pathPanel);
+        Transform marketPanel = editorCanvas.PanelList[3].transform;
+        Kit.Btn("SaveMarket", market.Save, marketPanel);
+        Kit.Btn("LoadMarket", market.Load, marketPanel);
     }
 }

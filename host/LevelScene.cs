@@ -96,6 +96,15 @@ public static class LevelScene
         explore.ResultScreenLevelName = Kit.Label("LevelName", level.HUD.ResultPanel.transform);
         level.HUD.ResultPanel.SetActive(false);
 
+        // A* test: Go sends the level's villagers (made as it loads, so handed in then) to the node typed in Destination
+        AStarTest astar = Make<AStarTest>("AStarTest", c);
+        astar.DestInput = Make<InputField>("Destination", c);
+        Kit.Btn("Go", () =>
+        {
+            astar.VillagerList = new List<VillagerLogic>(UnityEngine.Object.FindObjectsOfType<VillagerLogic>());
+            astar.TriggerGo();
+        }, c);
+
         disaster.GSFadeOut = Fader("GameOverFade", c);
         Kit.Tutorial("Level", c);
     }
@@ -169,6 +178,7 @@ public static class LevelScene
         disaster.FallingRockList.Add(Sprite("Rock", typeof(FallingRockScript)));
         disaster.AshPrefabs.Add(Sprite("RoofAsh", typeof(AshAttachScript)));
         disaster.GroundAshPrefabs.Add(Sprite("GroundAsh", typeof(GroundAshUpdater)));
+        disaster.GroundAshPrefabs[0].GetComponent<SpriteRenderer>().color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
         return disaster;
     }
 
@@ -301,8 +311,11 @@ public static class LevelScene
         tools.EscapeTruckPrefab = Walker("Truck", typeof(EscapeTruckLogic), typeof(AudioSource), typeof(TruckSound));
         EscapeTruckLogic truck = tools.EscapeTruckPrefab.GetComponent<EscapeTruckLogic>();
         truck.GenericSpriteObject = Sprite("TruckSeat");
-        truck.AnimationClips.IdleClip = Kit.Clip("TruckIdle");
-        truck.AnimationClips.MoveClip = Kit.Clip("TruckMove");
+        truck.AnimationClips.IdleClip = Event(Event(Kit.Clip("TruckIdle"), 0.0f, "TruckIdling"), 0.5f, "TruckReving");
+        truck.AnimationClips.MoveClip = Event(Kit.Clip("TruckMove"), 0.0f, "TruckMoving");
+        Vehicle(tools.EscapeTruckPrefab, truck.AnimationClips.IdleClip, truck.AnimationClips.MoveClip);
+        tools.EscapeTruckPrefab.GetComponent<TruckSound>().Idle = AudioClip.Create("TruckIdle", 2.0f);
+        tools.EscapeTruckPrefab.GetComponent<TruckSound>().Move = AudioClip.Create("TruckMove", 2.0f);
 
         tools.MotorbikePrefab = Walker("Motorbike", typeof(MotorbikeLogic), typeof(AudioSource), typeof(MotorbikeSound));
         MotorbikeLogic bike = tools.MotorbikePrefab.GetComponent<MotorbikeLogic>();
@@ -310,8 +323,11 @@ public static class LevelScene
         bike.Passengers.Passenger1 = Seat("Passenger1", bike.transform);
         bike.Passengers.Passenger2 = Seat("Passenger2", bike.transform);
         bike.Passengers.BabySit = Seat("BabySit", bike.transform);
-        bike.AnimationClips.IdleClip = Kit.Clip("BikeIdle");
-        bike.AnimationClips.MoveClip = Kit.Clip("BikeMove");
+        bike.AnimationClips.IdleClip = Event(Kit.Clip("BikeIdle"), 0.0f, "MotorbikeIdling");
+        bike.AnimationClips.MoveClip = Event(Kit.Clip("BikeMove"), 0.0f, "MotorbikeMoving");
+        Vehicle(tools.MotorbikePrefab, bike.AnimationClips.IdleClip, bike.AnimationClips.MoveClip);
+        tools.MotorbikePrefab.GetComponent<MotorbikeSound>().Idle = AudioClip.Create("BikeIdle", 2.0f);
+        tools.MotorbikePrefab.GetComponent<MotorbikeSound>().Move = AudioClip.Create("BikeMove", 2.0f);
 
         tools.GasSensorPrefab = Sprite("GasSensor", typeof(GasSensorLogic));
         tools.GasSensorPrefab.GetComponent<GasSensorLogic>().ScreenSprite = Kit.Renderer(Kit.New("Screen", tools.GasSensorPrefab.transform), "GasSensorScreen");
@@ -330,6 +346,20 @@ public static class LevelScene
         medicClips.Stand = Kit.Clip("ParamedicStand");
         medicClips.Swim = Kit.Clip("ParamedicSwim");
         return tools;
+    }
+
+    // an animation event calling that function of the object at that time of the clip
+    static AnimationClip Event(AnimationClip clip, float time, string function)
+    {
+        clip.AddEvent(new AnimationEvent { time = time, functionName = function });
+        return clip;
+    }
+
+    // a vehicle's animator plays its idle clip (the default state), then its move clip; their events set its looping engine sound
+    static void Vehicle(GameObject vehicle, AnimationClip idle, AnimationClip move)
+    {
+        vehicle.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(idle, move);
+        vehicle.GetComponent<AudioSource>().loop = true;
     }
 
     static SpriteRenderer Seat(string name, Transform bike)

@@ -16,6 +16,7 @@ public static class MarketScene
         // the market: background, villagers and their buttons, EG's bubble
         MarketSceneScript market = Kit.Make<MarketSceneScript>("MarketScene");
         market.CameraUI = Kit.Cam("CameraUI", 5.0f, false, canvas);
+        canvas.GetComponent<Canvas>().worldCamera = market.CameraUI;
         market.BackgroundTransform = Kit.Renderer(Kit.New("Background"), "MarketBackground").transform;
         market.VillagerContainer = Kit.New("Villagers").transform;
         market.VillagerButtonsContainer = Kit.New("VillagerButtons", canvas, typeof(RectTransform)).transform;

@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 // The start: does what Unity does for the game's scripts. It builds a scene, runs the frames and passes
-// the player's commands, one a line: wait, click, drag, tap, key, look, quit.
+// the player's commands, one a line: wait, click, drag, swipe, tap, type, key, look, quit.
 public static class Program
 {
     public static int Main(string[] args)
@@ -56,9 +56,14 @@ public static class Player
                 return Click(line.Trim().Substring(6));
             case "drag":
                 return Drag(words[1], Number(words[2]), Number(words[3]));
+            case "swipe":
+                Swipe(ScreenPoint(new Vector3(Number(words[1]), Number(words[2]))), ScreenPoint(new Vector3(Number(words[3]), Number(words[4]))));
+                return "";
             case "tap":
                 Tap(new Vector3(Number(words[1]), Number(words[2])));
                 return "";
+            case "type":
+                return Type(words[1], string.Join(" ", words, 2, words.Length - 2));
             case "key":
                 Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
                 Engine.Frame();
@@ -95,11 +100,60 @@ public static class Player
         return Camera.main.WorldToScreenPoint(world);
     }
 
+    // the UI element of type T under a screen point, as the EventSystem's raycast finds it: the last laid out of those
+    // whose rect (its size in pixels, centred where its canvas's camera shows it) holds the point
+    static T Under<T>(Vector3 screen) where T : class
+    {
+        T found = null;
+        foreach (RectTransform rect in UnityEngine.Object.FindObjectsOfType<RectTransform>())
+        {
+            T target = rect.GetComponent<T>();
+            if (target == null || (target is Behaviour behaviour && !behaviour.isActiveAndEnabled))
+            {
+                continue;
+            }
+            Transform t = rect;
+            while (t != null && !t.GetComponent<Canvas>())
+            {
+                t = t.parent;
+            }
+            Camera cam = t != null ? t.GetComponent<Canvas>().worldCamera : null;
+            Vector3 centre = cam ? cam.WorldToScreenPoint(rect.position) : rect.position + new Vector3(Screen.width / 2.0f, Screen.height / 2.0f);
+            if (Mathf.Abs(screen.x - centre.x) <= rect.sizeDelta.x / 2.0f && Mathf.Abs(screen.y - centre.y) <= rect.sizeDelta.y / 2.0f)
+            {
+                found = target;
+            }
+        }
+        return found;
+    }
+
+    // the pointer pressed at a screen point: the UI element under it gets the pointer-down
+    static void Press(Vector3 screen)
+    {
+        IPointerDownHandler handler = Under<IPointerDownHandler>(screen);
+        Input.SetMousePosition(screen);
+        Input.PressMouse(0);
+        Engine.Frame(() => ExecuteEvents.PointerDown((handler as Component)?.gameObject, screen));
+    }
+
     static void Tap(Vector3 world)
     {
-        Input.SetMousePosition(ScreenPoint(world));
-        Input.PressMouse(0);
-        Engine.Frame();
+        Vector3 screen = ScreenPoint(world);
+        Button button = Under<Button>(screen);
+        Press(screen);
+        Input.ReleaseMouse(0);
+        Engine.Frame(button != null ? button.Click : null);
+    }
+
+    // presses at one screen point, moves the held pointer to another over a few frames and lets go
+    static void Swipe(Vector3 from, Vector3 to, int frames = 4)
+    {
+        Press(from);
+        for (int i = 1; i <= frames; ++i)
+        {
+            Input.SetMousePosition(Vector3.Lerp(from, to, (float)i / frames));
+            Engine.Frame();
+        }
         Input.ReleaseMouse(0);
         Engine.Frame();
     }
@@ -113,15 +167,22 @@ public static class Player
         {
             return "no tool " + toolKey + " in the toolkit\n";
         }
-        Vector3 slotPoint = toolkit.CameraUI.WorldToScreenPoint(slot.DragAndDrop.transform.position);
-        Input.SetMousePosition(slotPoint);
-        Input.PressMouse(0);
-        Engine.Frame(() => ExecuteEvents.PointerDown(slot.DragAndDrop.gameObject, slotPoint));
-        Input.SetMousePosition(ScreenPoint(new Vector3(x, y)));
-        Engine.Frame();
-        Input.ReleaseMouse(0);
-        Engine.Frame();
+        Swipe(toolkit.CameraUI.WorldToScreenPoint(slot.DragAndDrop.transform.position), ScreenPoint(new Vector3(x, y)), 1);
         return "";
+    }
+
+    // types the text into the InputField of that name
+    static string Type(string name, string text)
+    {
+        foreach (InputField field in UnityEngine.Object.FindObjectsOfType<InputField>())
+        {
+            if (field.name == name && field.gameObject.activeInHierarchy)
+            {
+                field.text = text;
+                return "";
+            }
+        }
+        return "no field " + name + "\n";
     }
 
     // what the screen shows: every active Text, then the level's figures
@@ -136,6 +197,15 @@ public static class Player
                 sb.Append(text.name).Append(": ").Append(text.text.Replace("\n", " | ")).Append('\n');
             }
         }
+        sb.Append("buttons:");
+        foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
+        {
+            if (button.interactable && button.isActiveAndEnabled)
+            {
+                sb.Append(' ').Append(button.name);
+            }
+        }
+        sb.Append('\n');
         MainLevelScript level = MainLevelScript.Instance;
         if (level)
         {

@@ -45,11 +45,6 @@ public static class SandboxScene
             flow.PrefabList.Add(tile);
         }
 
-        // A* test: a destination field and Go (no villagers: they need the level)
-        AStarTest astar = Kit.Make<AStarTest>("AStarTest", canvas);
-        astar.DestInput = Kit.Make<InputField>("Destination", canvas);
-        Kit.Btn("Go", astar.TriggerGo, canvas);
-
         Kit.Make<DrawlineTest>("DrawlineTest");
         Kit.Make<MouseSoundClick>("MouseSoundClick");
         GameObject click = Kit.Prefab("SoundClick", typeof(AudioSource), typeof(GameEntity), typeof(SoundScript));

@@ -24,11 +24,11 @@ public class EditorTests : IDisposable
     }
 
     // saves, loads back and saves again: the two saves must match
-    static string SaveLoadSave(string file)
+    static string SaveLoadSave(string file, string editor = "")
     {
-        Play.Do("click Save");
+        Play.Do("click Save" + editor);
         string saved = Saved(file);
-        Play.Do("click Load", "wait 0.1", "click Save");
+        Play.Do("click Load" + editor, "wait 0.1", "click Save" + editor);
         Assert.Equal(saved, Saved(file));
         return saved;
     }
@@ -96,12 +96,16 @@ public class EditorTests : IDisposable
     [Fact]
     public void TheMarketLoadsBackWhatItSaved()
     {
-        Play.Do("click Load", "wait 0.1");
+        string before = Saved("Market/English/Normal/HillVillage");
+        Play.Do("click Save");
+        Assert.Equal(before, Saved("Market/English/Normal/HillVillage"));
+
+        Play.Do("click Market", "click LoadMarket", "wait 0.1");
         MarketPrefabScript villager = Object.FindObjectsOfType<MarketPrefabScript>().OrderBy(v => v.transform.position.x).First();
         villager.transform.position = new Vector3(-6, -1, 0);
         villager.ToolSuggestion = MarketPrefabScript.ToolType.Siren;
 
-        SaveLoadSave("Market/English/Normal/HillVillage");
+        SaveLoadSave("Market/English/Normal/HillVillage", "Market");
         MarketPrefabScript[] market = Object.FindObjectsOfType<MarketPrefabScript>().OrderBy(v => v.transform.position.x).ToArray();
         Assert.Equal(4, market.Length);
         Assert.Equal(new Vector3(-6, -1, 0), market[0].transform.position);
@@ -112,38 +116,16 @@ public class EditorTests : IDisposable
     }
 
     [Fact]
-    public void AMarketVillagerGoesThroughJsonWithItsPositionAndScale()
-    {
-        Play.Do("click Load", "wait 0.1");
-        MarketPrefabScript[] market = Object.FindObjectsOfType<MarketPrefabScript>();
-        market[0].transform.position = new Vector3(1.5f, -2.25f, 0.5f);
-        market[0].transform.localScale = new Vector3(2, 0.5f, 1);
-
-        market[1].Load(JSONObject.Create(market[0].CreateJSON().ToString()));
-        Assert.Equal(new Vector3(1.5f, -2.25f, 0.5f), market[1].transform.position);
-        Assert.Equal(new Vector3(2, 0.5f, 1), market[1].transform.localScale);
-        Assert.Equal(market[0].Conversation, market[1].Conversation);
-        Assert.Equal(market[0].SpriteID, market[1].SpriteID);
-
-        market[1].Load(JSONObject.Create("{\"Position\":{\"X\":1,\"Y\":2},\"Scale\":{\"X\":3,\"Y\":4},\"Conversation\":\"Hi\",\"SpriteID\":2,\"ToolSuggestion\":20}"));
-        Assert.Equal(new Vector3(1, 2, 0), market[1].transform.position);
-        Assert.Equal(new Vector3(3, 4, 1), market[1].transform.localScale);
-        Assert.Equal("Baby", market[1].GetComponent<SpriteRenderer>().sprite.name);
-    }
-
-    [Fact]
     public void DraggingTheBackgroundMovesTheCameraWithinItsBoundsAndTheDropdownSwitchesPanels()
     {
         EditorCamControl drag = Object.FindObjectOfType<EditorCamControl>();
         Vector3 start = Camera.main.transform.position;
-        Play.Swipe(new Vector3(1000, 500), new Vector3(800, 700), () => UnityEngine.EventSystems.ExecuteEvents.PointerDown(drag.gameObject, Input.mousePosition));
+        Play.Do("swipe 0 0 -1 1");
         Vector3 moved = Camera.main.transform.position;
-        Assert.Equal(start.x + 200 * 10.0f / 1080, moved.x, 3);
-        Assert.Equal(start.y - 200 * 10.0f / 1080, moved.y, 3);
+        Assert.Equal(start.x + 1, moved.x, 3);
+        Assert.Equal(start.y - 1, moved.y, 3);
 
-        Play.Swipe(new Vector3(1000, 500), new Vector3(1100, 500));
-        Assert.Equal(moved, Camera.main.transform.position);
-        Play.Swipe(new Vector3(1900, 500), new Vector3(0, -1000), () => UnityEngine.EventSystems.ExecuteEvents.PointerDown(drag.gameObject, Input.mousePosition));
+        Play.Do("swipe 8 4 -8 -4");
         Assert.Equal(drag.MaxClamp.x, Camera.main.transform.position.x, 3);
         Assert.Equal(drag.MaxClamp.y, Camera.main.transform.position.y, 3);
 

@@ -41,13 +41,7 @@ public class LevelTests
         Play.Start(3);
         Play.Do("click Explore");
         Vector3 before = Camera.main.transform.position;
-        Input.SetMousePosition(new Vector3(1200, 500));
-        Input.PressMouse(0);
-        Engine.Frame();
-        Input.SetMousePosition(new Vector3(900, 500));
-        Engine.Frame();
-        Input.ReleaseMouse(0);
-        Engine.Frame();
+        Play.Do("swipe 2 0 -1 0");
 
         Assert.True(Camera.main.transform.position.x > before.x);
     }

@@ -13,7 +13,7 @@ public class MarketTests
 
     static void Tap(MarketVillagerScript villager)
     {
-        Engine.Frame(villager.VillagerButton.Click);
+        Play.Do(System.FormattableString.Invariant($"tap {villager.transform.position.x} {villager.transform.position.y}"));
     }
 
     [Fact]

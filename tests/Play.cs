@@ -57,21 +57,6 @@ public static class Play
         get { return SceneManager.GetActiveScene().buildIndex; }
     }
 
-    // the mouse pressed at one screen point, moved to another over a few frames, then released
-    public static void Swipe(Vector3 from, Vector3 to, Action onPress = null)
-    {
-        Input.SetMousePosition(from);
-        Input.PressMouse(0);
-        Engine.Frame(onPress);
-        for (int i = 1; i <= 4; ++i)
-        {
-            Input.SetMousePosition(Vector3.Lerp(from, to, i / 4.0f));
-            Engine.Frame();
-        }
-        Input.ReleaseMouse(0);
-        Engine.Frame();
-    }
-
     static string originalDataPath_;
     static string copy_;
 

@@ -67,16 +67,22 @@ public class SoundTests
     }
 
     [Fact]
-    public void ATruckRevsWhenItLeaves()
+    public void ATruckIdlesWhereItStandsThenRevsAndMovesOff()
     {
         Play.Start(3);
-        Play.Do("click Truck", "click Start", "wait 1", "drag Truck -6 -2", "wait 2");
-        GameObject rev = Resources.Load<GameObject>("Prefab/Audio/Sound/NewTools/Truck/Truck_Rev");
-        Vector3 parked = Object.FindObjectOfType<EscapeTruckLogic>().transform.position;
-        Assert.False(ObjectPool.Instance.PoolIsExist(rev));
+        Play.Do("click Truck", "click Start", "wait 1", "drag Truck -6 -2", "wait 0.2");
+        EscapeTruckLogic truck = Object.FindObjectOfType<EscapeTruckLogic>();
+        AudioSource engine = truck.GetComponent<AudioSource>();
+        Vector3 parked = truck.transform.position;
+        Assert.Equal("TruckIdle", engine.clip.name);
+        Assert.True(engine.isPlaying);
+        Assert.Empty(Playing("NewTools/Truck/Truck_Rev"));
+        Play.Do("wait 0.5");
+        Assert.Single(Playing("NewTools/Truck/Truck_Rev"));
 
         Play.Do("click Evacuate", "wait 15");
-        Assert.True(ObjectPool.Instance.PoolIsExist(rev));
-        Assert.NotEqual(parked, Object.FindObjectOfType<EscapeTruckLogic>().transform.position);
+        Assert.Equal("TruckMove", engine.clip.name);
+        Assert.True(engine.isPlaying);
+        Assert.NotEqual(parked, truck.transform.position);
     }
 }

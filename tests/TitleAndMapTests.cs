@@ -75,8 +75,7 @@ public class TitleAndMapTests
         Assert.Equal(1.0f, first.color.a);
         Assert.Equal(0.0f, second.color.a);
 
-        Play.Swipe(new Vector3(1200, 500), new Vector3(700, 500));
-        Play.Do("wait 1");
+        Play.Do("swipe 2 0 -2 0", "wait 1");
 
         Assert.Equal(1.0f, Map.Swiper.currentValue.x);
         Assert.Equal(0.0f, first.color.a, 2);

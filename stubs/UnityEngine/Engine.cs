@@ -96,6 +96,18 @@ namespace UnityEngine
             }
         }
 
+        // SendMessage: the method of that name on each MonoBehaviour of the object
+        internal static void Send(GameObject go, string name)
+        {
+            foreach (Component c in go.components_.ToArray())
+            {
+                if (c is MonoBehaviour b && !b.destroyed_)
+                {
+                    Call(b, FindMethod(b.GetType(), name));
+                }
+            }
+        }
+
         static bool IsLive(GameObject go)
         {
             return go != null && !go.destroyed_ && !go.isPrefab_;

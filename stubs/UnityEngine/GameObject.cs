@@ -64,6 +64,11 @@ namespace UnityEngine
             get { return activeSelf_; }
         }
 
+        public void SendMessage(string methodName)
+        {
+            Engine.Send(this, methodName);
+        }
+
         public bool activeInHierarchy
         {
             get

@@ -176,14 +176,30 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
-        public RuntimeAnimatorController()
+        [SerializeField] AnimationClip[] animationClips_;
+
+        // Engine-side: a controller with a state per clip, named as the clip; the first is the default state.
+        public RuntimeAnimatorController(params AnimationClip[] clips)
         {
+            animationClips_ = clips;
         }
+
+        public AnimationClip[] animationClips
+        {
+            get { return animationClips_; }
+        }
+    }
+
+    public class AnimationEvent
+    {
+        public float time { get; set; }
+        public string functionName { get; set; }
     }
 
     public class AnimationClip : Object
     {
         [SerializeField] float length_;
+        AnimationEvent[] events_ = new AnimationEvent[0];
 
         // Engine-side: a placeholder clip of that length in seconds.
         public AnimationClip(float length)
@@ -195,12 +211,25 @@ namespace UnityEngine
         {
             get { return length_; }
         }
+
+        public AnimationEvent[] events
+        {
+            get { return events_; }
+        }
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            Array.Resize(ref events_, events_.Length + 1);
+            events_[events_.Length - 1] = evt;
+        }
     }
 
-    // Animates nothing.
+    // Animates nothing; sends the events of the clip of the state it plays to its object, each once at its time.
     public class Animator : Behaviour
     {
         [SerializeField] RuntimeAnimatorController runtimeAnimatorController_;
+        AnimationClip clip_;
+        float time_;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -214,6 +243,29 @@ namespace UnityEngine
         public void Play(string stateName)
         {
             CurrentState = stateName;
+            clip_ = runtimeAnimatorController_ != null ? Array.Find(runtimeAnimatorController_.animationClips, c => c.name == stateName) : null;
+            time_ = 0f;
+        }
+
+        internal override void EngineTick(float unscaledDelta)
+        {
+            if (CurrentState == null && runtimeAnimatorController_ != null && runtimeAnimatorController_.animationClips.Length > 0)
+            {
+                Play(runtimeAnimatorController_.animationClips[0].name);
+            }
+            if (clip_ == null)
+            {
+                return;
+            }
+            float from = time_;
+            time_ += unscaledDelta * Time.timeScale;
+            foreach (AnimationEvent evt in clip_.events)
+            {
+                if (evt.time >= from && evt.time < time_)
+                {
+                    gameObject.SendMessage(evt.functionName);
+                }
+            }
         }
     }
 

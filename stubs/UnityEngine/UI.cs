@@ -123,6 +123,7 @@ namespace UnityEngine.UI
         public string text
         {
             get { return text_; }
+            set { text_ = value ?? ""; }
         }
     }
 
