@@ -153,6 +153,18 @@ public class SharedTests
     }
 
     [Fact]
+    public void TheAStarTestSendsTheLevelsVillagersToTheTypedNode()
+    {
+        Play.Start(3);
+        Play.Do("click Start", "wait 20");
+        Assert.Equal(0, EndGameData.Instance.SavedVillagers);
+
+        Play.Start(3);
+        Play.Do("click Start", "type Destination 12", "click Go", "wait 20");
+        Assert.True(EndGameData.Instance.SavedVillagers > 0);
+    }
+
+    [Fact]
     public void TheScansFindHitsAndMisses()
     {
         Assert.True(GameData.CapsuleScan(new Vector3(0, 0, 0.5f), new Vector3(4, 0, 0.5f), new Vector3(2, 0.9f, 0.5f)));
