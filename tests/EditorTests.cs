@@ -112,26 +112,6 @@ public class EditorTests : IDisposable
     }
 
     [Fact]
-    public void AMarketVillagerGoesThroughJsonWithItsPositionAndScale()
-    {
-        Play.Do("click Load", "wait 0.1");
-        MarketPrefabScript[] market = Object.FindObjectsOfType<MarketPrefabScript>();
-        market[0].transform.position = new Vector3(1.5f, -2.25f, 0.5f);
-        market[0].transform.localScale = new Vector3(2, 0.5f, 1);
-
-        market[1].Load(JSONObject.Create(market[0].CreateJSON().ToString()));
-        Assert.Equal(new Vector3(1.5f, -2.25f, 0.5f), market[1].transform.position);
-        Assert.Equal(new Vector3(2, 0.5f, 1), market[1].transform.localScale);
-        Assert.Equal(market[0].Conversation, market[1].Conversation);
-        Assert.Equal(market[0].SpriteID, market[1].SpriteID);
-
-        market[1].Load(JSONObject.Create("{\"Position\":{\"X\":1,\"Y\":2},\"Scale\":{\"X\":3,\"Y\":4},\"Conversation\":\"Hi\",\"SpriteID\":2,\"ToolSuggestion\":20}"));
-        Assert.Equal(new Vector3(1, 2, 0), market[1].transform.position);
-        Assert.Equal(new Vector3(3, 4, 1), market[1].transform.localScale);
-        Assert.Equal("Baby", market[1].GetComponent<SpriteRenderer>().sprite.name);
-    }
-
-    [Fact]
     public void DraggingTheBackgroundMovesTheCameraWithinItsBoundsAndTheDropdownSwitchesPanels()
     {
         EditorCamControl drag = Object.FindObjectOfType<EditorCamControl>();

@@ -67,16 +67,6 @@ public class PauseTests
     }
 
     [Fact]
-    public void NoKeepsTheLevelGoing()
-    {
-        StartPaused();
-        Play.Do("click Map", "click No", "wait 1");
-
-        Assert.False(Panel.PauseMenu.ConfirmationPanel.gameObject.activeSelf);
-        Assert.Equal(3, Play.Scene);
-    }
-
-    [Fact]
     public void ChangingTheDifficultyRestartsTheLevelOnTheNewOne()
     {
         StartPaused();

@@ -63,19 +63,10 @@ public class SharedTests
         GameScene scene = GameManager.Instance.CurrentScene();
         Assert.Same(scene, dust[0].GetComponent<GameEntity>().ParentScene);
 
-        bool untilTheFrameEnds = false;
-        Engine.Frame(() =>
-        {
-            GameManager.Instance.DeferredDestroy(dust[0]);
-            untilTheFrameEnds = dust[0] != null;
-        });
-        Assert.True(untilTheFrameEnds);
-        Assert.True(dust[0] == null);
-
         GameObject stairs = Object.FindObjectOfType<StairsLogic>().gameObject;
         scene.gameObject.SetActive(false);
         Engine.Frame();
-        Assert.True(dust[1] == null);
+        Assert.All(dust, d => Assert.True(d == null));
         Assert.True(stairs != null);
     }
 

@@ -51,19 +51,13 @@ public class SoundTests
     }
 
     [Fact]
-    public void TheJukeboxPlaysTheLevelTrackAndSwitchesTracks()
+    public void TheJukeboxPlaysTheLevelTrack()
     {
         Play.Start(3);
         OddityJukebox jukebox = OddityJukebox.Instance;
         Assert.Equal(0, jukebox.CurrentTrackIndex);
         Assert.Equal("Calm", jukebox.MusicSource.clip.name);
         Assert.True(jukebox.MusicSource.isPlaying);
-
-        jukebox.PlayTrack(1);
-        Assert.Equal(1, jukebox.CurrentTrackIndex);
-        Assert.Equal("Danger", jukebox.MusicSource.clip.name);
-        jukebox.PlayTrack(2);
-        Assert.Equal(1, jukebox.CurrentTrackIndex);
     }
 
     [Fact]

@@ -32,18 +32,6 @@ public class TitleAndMapTests
     }
 
     [Fact]
-    public void TutorialTurnsTheTutorialOnAndGoesToTheMap()
-    {
-        Play.Start(0);
-        Play.Do("click Tutorial");
-
-        Assert.Equal(1, Play.Scene);
-        Assert.True(TutorialManager.InTutorial);
-        Assert.True(TutorialManager.Instance.TutorialPanel.gameObject.activeSelf);
-        Assert.False(Map.HomeButton.activeSelf);
-    }
-
-    [Fact]
     public void SelectingARegionZoomsTheCameraInThenOut()
     {
         Play.Start(1);
@@ -103,7 +91,9 @@ public class TitleAndMapTests
     public void InTheTutorialRegionsOpenOnlyOnPageTwoAndZoomTextsOnlyOnPageThree()
     {
         Play.Start(0);
-        Play.Do("click Tutorial", "click Region0", "click Zoom0", "wait 1");
+        Play.Do("click Tutorial");
+        Assert.False(Map.HomeButton.activeSelf);
+        Play.Do("click Region0", "click Zoom0", "wait 1");
         Assert.Equal(1.0f, Map.CameraUI.orthographicSize);
         Assert.Equal("TAP TO ZOOM IN", Region(0).textshowed.text);
         Map.ChangeScene(0);

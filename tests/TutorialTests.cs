@@ -15,6 +15,8 @@ public class TutorialTests
     {
         Play.Start(0, level: "PyroCity");
         Play.Do("click Tutorial");
+        Assert.Equal(1, Play.Scene);
+        Assert.True(TutorialManager.InTutorial);
         Assert.Equal(0, TutorialManager.CurrentPage);
         Assert.StartsWith("Hello! I am Grill.", Panel.Conversation.text);
 

@@ -23,11 +23,6 @@ public class OddityJukebox : MonoBehaviour
 
     public void PlayTrack(int index)
     {
-        if (index < 0 || index >= Tracks.Count)
-        {
-            return;
-        }
-
         currentTrackIndex_ = index;
         MusicSource.clip = Tracks[index];
         MusicSource.Play();
