@@ -61,9 +61,14 @@ public class LevelTests
         Assert.Equal(MainLevelScript.GameState.Game, Level.CurrentState);
         ToolkitScript toolkit = Object.FindObjectOfType<ToolkitScript>();
         Assert.Equal(new[] { "Road", "Truck" }, toolkit.ToolList.Take(2).Select(t => t.ReleaseEvent).ToArray());
-        Assert.Equal(15, Object.FindObjectsOfType<VillagerLogic>().Length + 13);
         Assert.NotEqual("3:00", Level.HUD.TimeText.text);
-        Assert.Equal(15, Level.CurrentPopulation);
+
+        // called out, the houses and the spawner let out the residents Start put in them
+        Play.Do("click Evacuate", "wait 2.5");
+        VillagerLogic[] outside = Object.FindObjectsOfType<VillagerLogic>();
+        Assert.Equal(5, outside.Count(villager => villager.BuildingReside == House(-7)));
+        Assert.Equal(4, outside.Count(villager => villager.BuildingReside == House(-1)));
+        Assert.Equal(4, outside.Count(villager => villager.InSpawner));
     }
 
     [Fact]
@@ -84,9 +89,9 @@ public class LevelTests
     public void TheRedZoneOrderOnlyMovesWhatIsLeftOfTheLine()
     {
         Play.Start(3);
-        Play.Do("click Start", "wait 1");
-        Level.RedEvacuateClicked();
+        Play.Do("click Observatory", "click Start", "wait 1", "drag Observatory 4 0.5", "click RedEvacuate");
 
+        Assert.True(Level.RedIsEvacuating);
         Assert.True(House(-7).IsEvacuated);
         Assert.False(House(-1).IsEvacuated);
     }
@@ -112,14 +117,16 @@ public class LevelTests
     [Fact]
     public void DeathsAreCountedByCause()
     {
+        // the rock falls on the house at -7 with its residents inside, the mudflow runs over the villager at -5
         Play.Start(3);
-        Play.Do("click Start", "wait 1");
-        Level.RockDestruction(new Vector3(-5, -2.5f), 0.5f);
-        Level.MudFlowCheck(new Vector3(0, -2.5f, 1), new Vector3(2, -2.5f, 1));
+        Play.Do("click Start", "wait 58");
+        Assert.True(House(-7).IsDestroyed);
+        Assert.Equal(4, EndGameData.Instance.PeopleDedInBuildings);
 
-        Assert.Equal(1, EndGameData.Instance.VillagersKilledByRock);
+        Play.Do("wait 27");
         Assert.Equal(1, EndGameData.Instance.VillagersKilledByMudflow);
-        Assert.Equal(13, Level.CurrentPopulation);
+        Assert.Equal(5, DeadCount());
+        Assert.Equal(15 - 5 - EndGameData.Instance.SavedVillagers, Level.CurrentPopulation);
     }
 
     [Fact]
@@ -156,16 +163,13 @@ public class LevelTests
     [Fact]
     public void TheLevelEndsWhenNobodyIsLeft()
     {
+        // a leader sets off the stupid villagers waiting at their point
         Play.Start(3);
-        Play.Do("click Start", "click Evacuate", "wait 5");
-        foreach (VillagerLogic villager in Object.FindObjectsOfType<VillagerLogic>())
-        {
-            Level.SaveVillager(villager);
-        }
-        Play.Do("wait 1");
+        Play.Do("click Leader", "click Start", "click Evacuate", "wait 30", "drag Leader 3 1", "wait 25");
 
         Assert.Equal(MainLevelScript.GameState.End, Level.CurrentState);
-        Assert.Equal(0, Level.CurrentPopulation);
+        Assert.Equal(15, EndGameData.Instance.SavedVillagers);
+        Assert.True(DisasterController.Instance.CurrentTimeLeft > 120);
     }
 
     [Fact]
