@@ -130,15 +130,16 @@ public class SharedTests
         Assert.Equal(new Vector3(5.5f, 0), stairs.transform.position);
         Assert.Equal(new Vector3(1, 4, 1), stairs.transform.localScale);
 
+        // the early-warn technician walks to the volcano and sends the boat off; the seismometer is set up once it has gone
         Play.Start(3, "PyroCity");
         VolcanoBoatLogic boat = Object.FindObjectOfType<VolcanoBoatLogic>();
         Vector3 moored = boat.transform.position;
-        Play.Do("click Start", "wait 1");
+        Play.Do("click EarlyWarn", "click Start", "drag EarlyWarn 4 0.5", "wait 15");
         Assert.Equal(moored, boat.transform.position);
-        MainLevelScript.Instance.ActivateBoat();
-        Play.Do("wait 1");
-        Assert.Equal(moored.x - 1.0f, boat.transform.position.x, 1);
-        Play.Do("wait 7");
+        Play.Do("wait 5");
+        Assert.InRange(boat.transform.position.x, moored.x - 6, moored.x - 1);
+        Assert.Null(Object.FindObjectOfType<SeismometerPizzaLogic>());
+        Play.Do("wait 6");
         Assert.False(boat.gameObject.activeSelf);
         Assert.NotNull(Object.FindObjectOfType<SeismometerPizzaLogic>());
     }
