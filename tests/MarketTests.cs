@@ -11,11 +11,6 @@ public class MarketTests
         return Object.FindObjectsOfType<MarketVillagerScript>().OrderBy(v => v.transform.position.x).ToArray();
     }
 
-    static void Tap(MarketVillagerScript villager)
-    {
-        Play.Do(System.FormattableString.Invariant($"tap {villager.transform.position.x} {villager.transform.position.y}"));
-    }
-
     [Fact]
     public void TheVillagersOfTheMarketFileStandInTheMarketAndSuggestTheirTools()
     {
@@ -39,18 +34,18 @@ public class MarketTests
         ConversationPanelScript panel = MarketSceneScript.Instance.ConversationPanel;
         MarketVillagerScript[] villagers = Villagers();
 
-        Tap(villagers[0]);
+        Play.TapOn(villagers[0]);
         Assert.True(panel.gameObject.activeSelf);
         Assert.False(MarketSceneScript.Instance.EGBubble.activeSelf);
         Assert.Equal("The path to the town is all mud and stones.\nA proper road would get us out much faster.", panel.Conversation.text);
         Assert.StartsWith("FatherAngry", panel.Portrait.sprite.name);
         Assert.Equal("Road", panel.ToolImage.sprite.name);
 
-        Tap(villagers[1]);
+        Play.TapOn(villagers[1]);
         Assert.StartsWith("AuntieHappy", panel.Portrait.sprite.name);
         Assert.Equal((int)MarketPrefabScript.ToolType.Roof, panel.ToolSuggestionID);
 
-        Tap(villagers[2]);
+        Play.TapOn(villagers[2]);
         Assert.False(panel.ToolSuggestion.activeSelf);
         Assert.StartsWith("UncleAngry", panel.Portrait.sprite.name);
 

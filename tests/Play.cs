@@ -34,6 +34,12 @@ public static class Play
         return output;
     }
 
+    // the player's tap where the object stands
+    public static string TapOn(Component target)
+    {
+        return Do(FormattableString.Invariant($"tap {target.transform.position.x} {target.transform.position.y}"));
+    }
+
     // the Debug.Log lines printed while running the commands
     public static List<string> Logged(params string[] lines)
     {

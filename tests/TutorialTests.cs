@@ -32,12 +32,13 @@ public class TutorialTests
         Play.Do("click Next");
         Assert.Equal(5, TutorialManager.CurrentPage);
         Assert.Single(Panel.ButtonList);
-        MarketVillagerScript other = Object.FindObjectsOfType<MarketVillagerScript>().OrderBy(v => v.transform.position.x).Last();
-        Engine.Frame(other.VillagerButton.Click);
+        MarketVillagerScript[] villagers = Object.FindObjectsOfType<MarketVillagerScript>().OrderBy(v => v.transform.position.x).ToArray();
+        Play.TapOn(villagers[2]);
         Assert.Equal(5, TutorialManager.CurrentPage);
         Assert.False(MarketSceneScript.Instance.ConversationPanel.gameObject.activeSelf);
 
-        Play.Do("click Villager", "click GoOn");
+        Play.TapOn(villagers[0]);
+        Play.Do("click GoOn");
         Assert.Equal(6, TutorialManager.CurrentPage);
         Assert.True(MarketSceneScript.Instance.ConversationPanel.gameObject.activeSelf);
         Assert.Equal(2, Play.Scene);
