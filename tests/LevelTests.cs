@@ -123,6 +123,16 @@ public class LevelTests
     }
 
     [Fact]
+    public void ARockFallsOnTheTimelineAndCollapsesTheHouseItHits()
+    {
+        Play.Start(3);
+        Play.Do("click Start", "wait 57");
+
+        Assert.True(House(-7).IsDestroyed);
+        Assert.True(EndGameData.Instance.PeopleDedInBuildings > 0);
+    }
+
+    [Fact]
     public void TheTimelineBringsItsHazards()
     {
         Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
