@@ -151,6 +151,19 @@ public class LevelTests
     }
 
     [Fact]
+    public void AshCollapsesTheWeakRoofOnHardUnlessTheRoofToolUpgradedIt()
+    {
+        Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
+        Play.Do("click Start", "wait 56");
+        Assert.True(EndGameData.Instance.VillagersKilledByCollapseRoof > 0);
+
+        Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
+        Play.Do("click Roof", "click Start", "wait 1", "drag Roof -7 -0.5", "wait 55");
+        Assert.Equal(0, EndGameData.Instance.VillagersKilledByCollapseRoof);
+        Assert.False(House(-7).IsDestroyed);
+    }
+
+    [Fact]
     public void TheLevelEndsWhenTheTimeIsOverWithItsFigures()
     {
         Play.Start(3);
