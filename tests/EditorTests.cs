@@ -56,6 +56,16 @@ public class EditorTests : IDisposable
     }
 
     [Fact]
+    public void APathMapSavedByTheEditorLeavesTheNodeToolsToTheLevel()
+    {
+        Play.Do("click Load", "wait 0.1", "click Save");
+
+        Play.Start(3);
+        Play.Do("click Truck", "click Start", "wait 1", "drag Truck -6 -2");
+        Assert.True(MainLevelScript.Instance.GetNode(2).EscapeTruck);
+    }
+
+    [Fact]
     public void TheLayoutLoadsBackWhatItSaved()
     {
         EditorBuildingScript house = Object.FindObjectsOfType<EditorBuildingScript>().First(b => b.Type == EditorPrefabScript.PrefabType.Building);
