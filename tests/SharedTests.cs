@@ -85,9 +85,7 @@ public class SharedTests
         Play.Start(5);
         Assert.Equal(new[] { "Start -> Ford -> Hill" }, Play.Logged("key Alpha2"));
         Assert.Equal(new[] { "Start -> Ford -> Square -> Field" }, Play.Logged("key Alpha3"));
-        string harbour = Assert.Single(Play.Logged("key Alpha1"));
-        Assert.StartsWith("Start -> ", harbour);
-        Assert.EndsWith(" -> Harbour", harbour);
+        Assert.Equal(new[] { "Start -> Ford -> Square -> Harbour" }, Play.Logged("key Alpha1"));
     }
 
     [Fact]

@@ -114,24 +114,22 @@ public class PathTable : MonoBehaviour {
 			foreach(KeyValuePair<PathNode, Path> P in pathDict_[currentPath]) {
 				if(hash.Contains(P.Key)) continue;
 				if(P.Value.Start == currentPath) {
-					if(!queueHash.Contains(P.Value.End)) {
+					if(lastDistance + P.Value.TimeTaken < start.Adjacency[P.Value.End].TimeTaken) {
 						P.Value.End.CurrentTime = lastDistance + P.Value.TimeTaken;
-						if(P.Value.End.CurrentTime < start.Adjacency[P.Value.End].TimeTaken) {
-							start.Adjacency[P.Value.End].Previous = currentPath;
-							start.Adjacency[P.Value.End].TimeTaken = P.Value.End.CurrentTime;
+						start.Adjacency[P.Value.End].Previous = currentPath;
+						start.Adjacency[P.Value.End].TimeTaken = P.Value.End.CurrentTime;
+						if(queueHash.Add(P.Value.End)) {	// queued once: its time above is the shortest found
 							q.Add(P.Value.End);
-							queueHash.Add(P.Value.End);
 						}
 					}
 				}
 				else {
-					if(!queueHash.Contains(P.Value.Start)) {
+					if(lastDistance + P.Value.TimeTaken < start.Adjacency[P.Value.Start].TimeTaken) {
 						P.Value.Start.CurrentTime = lastDistance + P.Value.TimeTaken;
-						if(P.Value.Start.CurrentTime < start.Adjacency[P.Value.Start].TimeTaken) {
-							start.Adjacency[P.Value.Start].Previous = currentPath;
-							start.Adjacency[P.Value.Start].TimeTaken = P.Value.Start.CurrentTime;
+						start.Adjacency[P.Value.Start].Previous = currentPath;
+						start.Adjacency[P.Value.Start].TimeTaken = P.Value.Start.CurrentTime;
+						if(queueHash.Add(P.Value.Start)) {	// queued once: its time above is the shortest found
 							q.Add(P.Value.Start);
-							queueHash.Add(P.Value.Start);
 						}
 					}
 				}
