@@ -164,6 +164,10 @@ public class SharedTests
         Assert.False(GameData.PointTo2DCapsuleIntersection(new Vector2(0, 0), new Vector2(4, 4), new Vector2(2, 3), 0.5f));
         Assert.False(GameData.PointTo2DCapsuleIntersection(new Vector2(0, 0), new Vector2(4, 4), new Vector2(5, 5), 0.5f));
 
+        Assert.True(OddityUtility.CheckCircleInArea(new Vector2(0, 0), new Vector2(2, 2), new Vector2(1, -0.5f), 1));
+        Assert.True(OddityUtility.CheckCircleInArea(new Vector2(0, 0), new Vector2(2, 2), new Vector2(-0.5f, 1), 1));
+        Assert.False(OddityUtility.CheckCircleInArea(new Vector2(0, 0), new Vector2(2, 2), new Vector2(1, -1.5f), 1));
+
         Vector2 hit;
         Assert.True(GameData.LineIntersection(new Vector2(0, 0), new Vector2(4, 4), new Vector2(0, 4), new Vector2(4, 0), out hit));
         Assert.Equal(new Vector2(2, 2), hit);

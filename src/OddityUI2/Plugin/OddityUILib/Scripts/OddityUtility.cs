@@ -29,11 +29,11 @@ public class OddityUtility {
     }
     if (xMinLess && xMaxMore) {
       return relMaxPt.y + radius >= 0.0f && 
-          relMinPt.y + radius <= 0.0f;
+          relMinPt.y - radius <= 0.0f;
     }
     if (yMinLess && yMaxMore) {
       return relMaxPt.x + radius >= 0.0f && 
-          relMinPt.x + radius <= 0.0f;
+          relMinPt.x - radius <= 0.0f;
     }
 
     float squaredRadius = radius*radius;
