@@ -124,6 +124,16 @@ public class LevelTests
     }
 
     [Fact]
+    public void ARockFallsOnTheTimelineAndCollapsesTheHouseItHits()
+    {
+        Play.Start(3);
+        Play.Do("click Start", "wait 57");
+
+        Assert.True(House(-7).IsDestroyed);
+        Assert.True(EndGameData.Instance.PeopleDedInBuildings > 0);
+    }
+
+    [Fact]
     public void TheTimelineBringsItsHazards()
     {
         Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
@@ -139,6 +149,19 @@ public class LevelTests
         Assert.Contains(Object.FindObjectsOfType<ParticlesController>(), fx => fx.name.StartsWith("Mudflow"));
         Play.Do("wait 30");
         Assert.Equal(1, OddityJukebox.Instance.CurrentTrackIndex);
+    }
+
+    [Fact]
+    public void AshCollapsesTheWeakRoofOnHardUnlessTheRoofToolUpgradedIt()
+    {
+        Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
+        Play.Do("click Start", "wait 56");
+        Assert.True(EndGameData.Instance.VillagersKilledByCollapseRoof > 0);
+
+        Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
+        Play.Do("click Roof", "click Start", "wait 1", "drag Roof -7 -0.5", "wait 55");
+        Assert.Equal(0, EndGameData.Instance.VillagersKilledByCollapseRoof);
+        Assert.False(House(-7).IsDestroyed);
     }
 
     [Fact]

@@ -76,9 +76,7 @@ public class SharedTests
         Play.Start(5);
         Assert.Equal(new[] { "Start -> Ford -> Hill" }, Play.Logged("key Alpha2"));
         Assert.Equal(new[] { "Start -> Ford -> Square -> Field" }, Play.Logged("key Alpha3"));
-        string harbour = Assert.Single(Play.Logged("key Alpha1"));
-        Assert.StartsWith("Start -> ", harbour);
-        Assert.EndsWith(" -> Harbour", harbour);
+        Assert.Equal(new[] { "Start -> Ford -> Square -> Harbour" }, Play.Logged("key Alpha1"));
     }
 
     [Fact]
@@ -169,6 +167,10 @@ public class SharedTests
         Assert.True(GameData.PointTo2DCapsuleIntersection(new Vector2(0, 0), new Vector2(4, 4), new Vector2(2.2f, 2), 0.5f));
         Assert.False(GameData.PointTo2DCapsuleIntersection(new Vector2(0, 0), new Vector2(4, 4), new Vector2(2, 3), 0.5f));
         Assert.False(GameData.PointTo2DCapsuleIntersection(new Vector2(0, 0), new Vector2(4, 4), new Vector2(5, 5), 0.5f));
+
+        Assert.True(OddityUtility.CheckCircleInArea(new Vector2(0, 0), new Vector2(2, 2), new Vector2(1, -0.5f), 1));
+        Assert.True(OddityUtility.CheckCircleInArea(new Vector2(0, 0), new Vector2(2, 2), new Vector2(-0.5f, 1), 1));
+        Assert.False(OddityUtility.CheckCircleInArea(new Vector2(0, 0), new Vector2(2, 2), new Vector2(1, -1.5f), 1));
 
         Vector2 hit;
         Assert.True(GameData.LineIntersection(new Vector2(0, 0), new Vector2(4, 4), new Vector2(0, 4), new Vector2(4, 0), out hit));
