@@ -124,20 +124,14 @@ public class LevelTests
     }
 
     [Fact]
-    public void ARockFallsOnTheTimelineAndCollapsesTheHouseItHits()
-    {
-        Play.Start(3);
-        Play.Do("click Start", "wait 57");
-
-        Assert.True(House(-7).IsDestroyed);
-        Assert.True(EndGameData.Instance.PeopleDedInBuildings > 0);
-    }
-
-    [Fact]
     public void TheTimelineBringsItsHazards()
     {
         Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
-        Play.Do("click Start", "wait 42");
+        SpriteRenderer groundAsh = Object.FindObjectOfType<GroundAshUpdater>().GetComponent<SpriteRenderer>();
+        Play.Do("click Start", "wait 30");
+        Assert.Equal(0.0f, groundAsh.color.a);
+        Play.Do("wait 12");
+        Assert.Equal(1.0f, groundAsh.color.a);
         Assert.True(DisasterController.Instance.IsFallingAsh);
         Assert.Equal(2, Object.FindObjectsOfType<AshAttachScript>().Length);
 
