@@ -81,18 +81,29 @@ public static class Player
         return float.Parse(word, CultureInfo.InvariantCulture);
     }
 
-    static string Click(string name)
+    // the first active UI element of that type and name
+    static T Named<T>(string name) where T : Component
     {
-        foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
+        foreach (T element in UnityEngine.Object.FindObjectsOfType<T>())
         {
-            if (button.name == name && button.gameObject.activeInHierarchy)
+            if (element.name == name && element.gameObject.activeInHierarchy)
             {
-                Engine.Frame(button.Click);
-                Engine.Frame();
-                return "";
+                return element;
             }
         }
-        return "no button " + name + "\n";
+        return null;
+    }
+
+    static string Click(string name)
+    {
+        Button button = Named<Button>(name);
+        if (button == null)
+        {
+            return "no button " + name + "\n";
+        }
+        Engine.Frame(button.Click);
+        Engine.Frame();
+        return "";
     }
 
     static Vector3 ScreenPoint(Vector3 world)
@@ -174,15 +185,13 @@ public static class Player
     // types the text into the InputField of that name
     static string Type(string name, string text)
     {
-        foreach (InputField field in UnityEngine.Object.FindObjectsOfType<InputField>())
+        InputField field = Named<InputField>(name);
+        if (field == null)
         {
-            if (field.name == name && field.gameObject.activeInHierarchy)
-            {
-                field.text = text;
-                return "";
-            }
+            return "no field " + name + "\n";
         }
-        return "no field " + name + "\n";
+        field.text = text;
+        return "";
     }
 
     // what the screen shows: every active Text, then the level's figures
