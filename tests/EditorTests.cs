@@ -1,6 +1,7 @@
 using IDisposable = System.IDisposable;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -63,6 +64,21 @@ public class EditorTests : IDisposable
         Play.Start(3);
         Play.Do("click Truck", "click Start", "wait 1", "drag Truck -6 -2");
         Assert.True(MainLevelScript.Instance.GetNode(2).EscapeTruck);
+    }
+
+    [Fact]
+    public void APathMapIsSavedWithOnePathPerNodePair()
+    {
+        // 1->0 is the map's 0->1 reversed, listed after 1->2 has made node 1 a start
+        string file = Path.Combine(Application.dataPath, "Resources", "PathMap", "HillVillage.json");
+        JsonNode map = JsonNode.Parse(File.ReadAllText(file));
+        map["Paths"].AsArray().Add(new JsonObject { ["PathType"] = 0, ["IsUpgraded"] = false, ["OffsetFoot"] = 0, ["StartID"] = 1, ["EndID"] = 0 });
+        File.WriteAllText(file, map.ToJsonString());
+
+        Play.Do("click Load", "wait 0.1", "click Save");
+        JsonArray paths = JsonNode.Parse(Saved("PathMap/HillVillage"))["Paths"].AsArray();
+        Assert.Equal(16, paths.Count);
+        Assert.Single(paths, p => Mathf.Min((int)p["StartID"], (int)p["EndID"]) == 0 && Mathf.Max((int)p["StartID"], (int)p["EndID"]) == 1);
     }
 
     [Fact]

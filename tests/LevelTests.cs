@@ -111,16 +111,17 @@ public class LevelTests
     [Fact]
     public void DeathsAreCountedByCause()
     {
-        // the rock falls on the house at -7 with its residents inside, the mudflow runs over the villager at -5
+        // the rock falls on the spawner's people walking up to the stupid point at (3, 1), the mudflow runs over the villager at -5
         Play.Start(3);
         Play.Do("click Start", "wait 58");
-        Assert.True(House(-7).IsDestroyed);
-        Assert.Equal(4, EndGameData.Instance.PeopleDedInBuildings);
+        int killedByRock = EndGameData.Instance.VillagersKilledByRock;
+        Assert.True(killedByRock > 0);
+        Assert.False(House(-7).IsDestroyed);
 
         Play.Do("wait 27");
         Assert.Equal(1, EndGameData.Instance.VillagersKilledByMudflow);
-        Assert.Equal(5, DeadCount());
-        Assert.Equal(15 - 5 - EndGameData.Instance.SavedVillagers, Level.CurrentPopulation);
+        Assert.Equal(killedByRock + 1, DeadCount());
+        Assert.Equal(15 - DeadCount() - EndGameData.Instance.SavedVillagers, Level.CurrentPopulation);
     }
 
     [Fact]
@@ -146,16 +147,30 @@ public class LevelTests
     }
 
     [Fact]
-    public void AshCollapsesTheWeakRoofOnHardUnlessTheRoofToolUpgradedIt()
+    public void OnHardTheWeakHouseNeedsTwoRoofsAgainstTheAshAndReinforceAgainstTheQuake()
+    {
+        // once the ashfall (30 to 90 s) and the eruption's quake (60 s) are over: with no Roof or one, the ash collapsed the roof on its residents
+        WeakHouseOnHard();
+        Assert.Equal(4, EndGameData.Instance.VillagersKilledByCollapseRoof);
+        WeakHouseOnHard("drag Roof -7 -0.5");
+        Assert.Equal(4, EndGameData.Instance.VillagersKilledByCollapseRoof);
+
+        // two Roofs hold the roof, but the magnitude-5 quake fells the house unless it is reinforced
+        WeakHouseOnHard("drag Roof -7 -0.5", "drag Roof -7 -0.5");
+        Assert.Equal(0, EndGameData.Instance.VillagersKilledByCollapseRoof);
+        Assert.Equal(4, EndGameData.Instance.PeopleDedInBuildings);
+        Assert.True(House(-7).IsDestroyed);
+        WeakHouseOnHard("drag Roof -7 -0.5", "drag Roof -7 -0.5", "drag Reinforce -7 -0.5");
+        Assert.Equal(0, EndGameData.Instance.VillagersKilledByCollapseRoof + EndGameData.Instance.PeopleDedInBuildings);
+        Assert.False(House(-7).IsDestroyed);
+    }
+
+    static void WeakHouseOnHard(params string[] drags)
     {
         Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
-        Play.Do("click Start", "wait 56");
-        Assert.True(EndGameData.Instance.VillagersKilledByCollapseRoof > 0);
-
-        Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
-        Play.Do("click Roof", "click Start", "wait 1", "drag Roof -7 -0.5", "wait 55");
-        Assert.Equal(0, EndGameData.Instance.VillagersKilledByCollapseRoof);
-        Assert.False(House(-7).IsDestroyed);
+        Play.Do("click Roof", "click Reinforce", "click Start", "wait 1");
+        Play.Do(drags);
+        Play.Do("wait 95");
     }
 
     [Fact]

@@ -214,7 +214,7 @@ public class PathNodeEditorScript : MonoBehaviour {
                 continue;//skip
             }
             if (pathDict_.ContainsKey(param.Start.NodeID)) {//if this node pair exists in dictionary
-                if (!pathDict_[param.Start.NodeID].ContainsKey(param.End.NodeID)) {//if it doesn't contain the path pair
+                if (!pathDict_[param.Start.NodeID].ContainsKey(param.End.NodeID) && !(pathDict_.ContainsKey(param.End.NodeID) && pathDict_[param.End.NodeID].ContainsKey(param.Start.NodeID))) {//if it doesn't contain the path pair, nor its reverse
                     pathDict_[param.Start.NodeID].Add(param.End.NodeID  , param);
                     continue;
                 }//Else if it's already contained, redundant
