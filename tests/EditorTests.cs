@@ -117,6 +117,7 @@ public class EditorTests : IDisposable
         Assert.Single(disasters.MudflowSequences);
         Assert.Equal(2, disasters.DeepWarningFrames.Count);
         Assert.Contains("\"RainSequences\"", saved);
+        Assert.Equal(disasters.DisasterNodeDictionary.Count, disasters.DisasterNodeTable.transform.childCount);
     }
 
     [Fact]

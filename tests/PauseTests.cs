@@ -34,7 +34,7 @@ public class PauseTests
         Play.Do("click FastForward");
         Assert.Equal(4.0f, Time.timeScale);
         Play.Do("click Pause", "click Pause");
-        Assert.Equal(2.0f, Time.timeScale);
+        Assert.Equal(4.0f, Time.timeScale);
         Play.Do("click FastForward");
         Assert.Equal(1.0f, Time.timeScale);
     }
@@ -49,6 +49,7 @@ public class PauseTests
             StartPaused();
             Play.Do("click " + choices[i], "wait 1");
             Assert.True(Panel.PauseMenu.ConfirmationPanel.gameObject.activeSelf);
+            Assert.Contains(choices[i].ToUpper(), Panel.PauseMenu.ConfirmationPanel.Message.text);
             Assert.Equal(MainLevelScript.GameState.Game, MainLevelScript.Instance.CurrentState);
 
             Play.Do("click Yes", "wait 0.2");

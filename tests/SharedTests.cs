@@ -44,6 +44,10 @@ public class SharedTests
         Assert.Equal(0.0f, TimeManager.Instance.ParticleTimeScale);
         Play.Do("click Pause");
         Assert.Equal(0.5f, Time.timeScale);
+        TimeManager.Instance.SetPause(true);
+        TimeManager.Instance.SetPause(true);
+        Play.Do("click Pause");
+        Assert.Equal(0.5f, Time.timeScale);
 
         Play.Do("click Sleep", "wait 0.3");
         Assert.Equal(0.0f, Time.timeScale);
@@ -178,5 +182,13 @@ public class SharedTests
         Assert.False(GameData.LineIntersection(new Vector2(0, 0), new Vector2(4, 4), new Vector2(3, 0), new Vector2(5, 1), out hit));
         Assert.False(GameData.LineIntersection(new Vector2(0, 0), new Vector2(4, 4), new Vector2(0, 4), new Vector2(1, 3), out hit));
         Assert.False(GameData.LineIntersection(new Vector2(0, 0), new Vector2(4, 0), new Vector2(0, 1), new Vector2(4, 1), out hit));
+    }
+
+    [Fact]
+    public void TheTimeTextIsPaddedWithAndWithoutHours()
+    {
+        Assert.Equal("05:03", OddityTime.SecondsToTime(303));
+        Assert.Equal("05:03", OddityTime.SecondsToTime(303, true));
+        Assert.Equal("1:05:03", OddityTime.SecondsToTime(3903, true));
     }
 }

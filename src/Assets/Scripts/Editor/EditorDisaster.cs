@@ -211,7 +211,7 @@ public class EditorPrefabScript : MonoBehaviour
         JSONObject posJson = obj["Position"];
         Vector3 pos = new Vector3(posJson["X"].f, posJson["Y"].f);
         this.transform.position = pos;
-        GameObject fab = GameData.RetrievePrefab(PASSIVE_DIR + PrefabName);
+        GameObject fab = GameData.RetrievePrefab((this is EditorBuildingScript || this is EditorSpawnerScript ? EditorBuildingScript.BUILDING_DIR : PASSIVE_DIR) + PrefabName);
         if (fab != null)
         {
             var zUpdate = this.GetComponent<ZUpdater>();

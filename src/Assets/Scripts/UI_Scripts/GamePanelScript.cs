@@ -53,7 +53,7 @@ public class GamePanelScript : MonoBehaviour
         else
         {
             PauseButton.image.sprite = ButtonImages.PauseSprite;
-            Time.timeScale = fastForward_;
+            Time.timeScale = (fastForward_ == 1) ? fastForward_ : MAX_SPEED;
         }
         PauseMenu.gameObject.SetActive(isPause_);
     }

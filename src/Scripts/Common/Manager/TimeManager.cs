@@ -7,7 +7,7 @@ public class TimeManager : MonoBehaviour
     public bool IsPause = false;
     public float ParticleTimeScale = 1.0f;
 
-    private float oldTimeScale_ = Time.timeScale;
+    private float oldTimeScale_;
 
     void Awake()
     {
@@ -15,15 +15,19 @@ public class TimeManager : MonoBehaviour
         {
             Instance = this;
         }
+        oldTimeScale_ = Time.timeScale;
     }
 
     public void SetPause(bool pause)
     {
+        if (pause && !IsPause)
+        {
+            oldTimeScale_ = Time.timeScale;
+        }
         IsPause = pause;
         if (pause)
         {
             ParticleTimeScale = 0.0f;
-            oldTimeScale_ = Time.timeScale;
             Time.timeScale = 0.0f;
         }
         else

@@ -63,14 +63,15 @@ public class SceneTransition : MonoBehaviour
     #region transit state
     private void TransitOnEnter(float dt)
     {
+        //reset timer
+        timeElapse_ = 0.0f;
+        alpha_ = 0.0f;
+
         if (!LoadingSprite)
         {
             return;
         }
 
-        //reset timer
-        timeElapse_ = 0.0f;
-        alpha_ = 0.0f;
         LoadingSprite.color = new Color(1.0f, 1.0f, 1.0f, alpha_);
     }
 

@@ -413,6 +413,9 @@ public class PathNodeEditorScript : MonoBehaviour {
             return;
         Gizmos.color = new Color(0.37f, 0f, 0.52f);//dark purple
         foreach (PathParam param in PathList) {
+            if (param.Start == null || param.End == null) {
+                continue;
+            }
             Vector3 foot = param.Start.transform.position + (param.End.transform.position - param.Start.transform.position) * 0.5f;
             foot.y += param.OffsetFoot;
             foot.z = 0;

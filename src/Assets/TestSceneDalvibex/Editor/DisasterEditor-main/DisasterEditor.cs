@@ -643,6 +643,11 @@ public class DisasterEditor : MonoBehaviour
             }
         }
 
+        for (int i = 0; i < DisasterNodeTable.transform.childCount; i++)
+        {
+            Destroy(DisasterNodeTable.transform.GetChild(i).gameObject);
+        }
+
         DisasterNodeDictionary.Clear();
 
         if (jsonData.HasField("DisasterNodeTable"))
@@ -682,6 +687,11 @@ public class DisasterEditor : MonoBehaviour
             }
         }
 
+        for (int i = 0; i < PyroflowNodeTable.transform.childCount; i++)
+        {
+            Destroy(PyroflowNodeTable.transform.GetChild(i).gameObject);
+        }
+
         PyroflowNodeDictionary.Clear();
 
         if (jsonData.HasField("PyroflowNodeTable"))
@@ -719,6 +729,11 @@ public class DisasterEditor : MonoBehaviour
                     PyroflowSequences.Add(_flowSequence);
                 }
             }
+        }
+
+        for (int i = 0; i < LavaflowNodeTable.transform.childCount; i++)
+        {
+            Destroy(LavaflowNodeTable.transform.GetChild(i).gameObject);
         }
 
         LavaflowNodeDictionary.Clear();

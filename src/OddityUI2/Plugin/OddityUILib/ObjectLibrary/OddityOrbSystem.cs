@@ -68,7 +68,7 @@ public class OddityOrbSystem : MonoBehaviour {
       childrenOfOrb_[i].transform.position = transform.position;
       Vector2 vec = UnityEngine.Random.insideUnitCircle * spread;
       Vector3 popPos = transform.position +
-        new Vector3 (vec.x, vec.y, transform.position.z);
+        new Vector3 (vec.x, vec.y, 0.0f);
       childrenOfOrb_[i].ParentSystem = this;
       childrenOfOrb_[i].SetPop (popPos, PopSpeed, 
           OddityInterpolate.Type.EaseSquareInOut);

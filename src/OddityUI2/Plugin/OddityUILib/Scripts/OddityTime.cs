@@ -25,7 +25,8 @@ public class OddityTime  {
       int hour = (int)min / 60;
       min = min - (hour * 60);
       return (hour <= 0 ? string.Empty : hour + ":") + 
-             min + ":" + sec;
+             (min <= 9 ? "0" : string.Empty) + min + ":" +
+             (sec <= 9 ? "0" : string.Empty) + sec;
     }
     return (min <= 9 ? "0" : string.Empty) + min + ":" +
            (sec <= 9 ? "0" : string.Empty) + sec;

@@ -15,7 +15,7 @@ public class PauseMenuScript : MonoBehaviour {
 
     public void MarketClick()
     {
-        ConfirmationPanel.ActivateConfirmation(MainLevelScript.Instance.LoadedLanguage["Restart"].str.ToUpper(), GoToMarket);
+        ConfirmationPanel.ActivateConfirmation(MainLevelScript.Instance.LoadedLanguage["Market"].str.ToUpper(), GoToMarket);
     }
 
     public void RestartClick()
