@@ -109,6 +109,25 @@ public class LevelTests
     }
 
     [Fact]
+    public void RoutesEndAtTheDestinationWhenTwoWaysAreEquallyShort()
+    {
+        // from node 6 to node 11 over 10 or over 7: both 6 long
+        Play.Start(3);
+        Play.Do("click Start", "wait 1");
+        AStarAlgorithm.Instance.GenerateFakeTime(100.0f);
+        float eta;
+        int blocked;
+
+        Assert.Equal(11, AStarAlgorithm.Instance.CalculateOptimal(out eta, out blocked, Object.FindObjectsOfType<VillagerLogic>().First(), 6, 11).Last());
+        Assert.Equal(6.0f, eta);
+        Assert.Equal(11, AStarAlgorithm.Instance.CalculateOptimal(out eta, out blocked, Object.FindObjectOfType<CowLogic>(), 6, 11).Last());
+        Assert.Equal(6.0f, eta);
+        Assert.Equal(11, AStarAlgorithm.Instance.CalculateOptimalReal(out eta, out blocked, 6, 11).Last());
+        Assert.Equal(6.0f, eta);
+        Assert.True(AStarAlgorithm.Instance.FindVehiclePath(6, 11));
+    }
+
+    [Fact]
     public void DeathsAreCountedByCause()
     {
         // the rock falls on the spawner's people walking up to the stupid point at (3, 1), the mudflow runs over the villager at -5
@@ -122,6 +141,23 @@ public class LevelTests
         Assert.Equal(1, EndGameData.Instance.VillagersKilledByMudflow);
         Assert.Equal(killedByRock + 1, DeadCount());
         Assert.Equal(15 - DeadCount() - EndGameData.Instance.SavedVillagers, Level.CurrentPopulation);
+    }
+
+    [Fact]
+    public void NobodyGoesOverAPathTheMudflowDestroyed()
+    {
+        // the mudflow from (-14, 0) to (-2, -3) cuts the paths 1-2 and 2-13: from node 0 the way out stops at node 1
+        Play.Start(3);
+        Play.Do("click Start", "wait 95");
+        float eta;
+        int blocked;
+        var route = AStarAlgorithm.Instance.CalculateOptimalReal(out eta, out blocked, 0, 12);
+
+        Assert.Equal(new[] { 0, 1 }, route);
+        Assert.Equal(1, blocked);
+        Assert.Equal(new[] { 0, 1 }, AStarAlgorithm.Instance.CalculateOptimal(out eta, out blocked, Object.FindObjectsOfType<VillagerLogic>().First(), 0, 12));
+        Assert.Equal(new[] { 0, 1 }, AStarAlgorithm.Instance.CalculateOptimal(out eta, out blocked, Object.FindObjectOfType<CowLogic>(), 0, 12));
+        Assert.False(AStarAlgorithm.Instance.FindVehiclePath(0, 12));
     }
 
     [Fact]

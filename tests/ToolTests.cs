@@ -66,7 +66,10 @@ public class ToolTests
         Assert.True(Level.EvacButtons.RedderButton.gameObject.activeSelf);
         Assert.Equal("0", Object.FindObjectOfType<InspectionCircleScript>().InspectionText.text);
         Assert.Single(Object.FindObjectOfType<GasSensorLogic>().DetectedGasNodes);
-        Assert.Contains(Object.FindObjectsOfType<VillagerLogic>(), villager => villager.IsTechnician);
+        VillagerLogic technician = Object.FindObjectsOfType<VillagerLogic>().Single(villager => villager.IsTechnician);
+        // a rock falling where the technician walks kills him, as it kills the villagers
+        Level.RockDestruction(technician.transform.position, 0.5f);
+        Assert.True(technician.IsDead);
 
         Play.Do("wait 15");
         Assert.Equal(DisasterController.Instance.CurrentWarningColors.Color0, ObservatoryPanelScript.Instance.WarningLight0.color);

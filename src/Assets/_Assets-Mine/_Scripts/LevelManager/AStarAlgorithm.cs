@@ -63,6 +63,7 @@ public class AStarAlgorithm
         // Dictionaries needs to be destroyed
         heuristicTable_.Clear();
         positionTable_.Clear();
+        pathList_.Clear();
         pathDict_ = new Dictionary<int, Dictionary<int, Path>>();
     }
 
@@ -178,7 +179,7 @@ public class AStarAlgorithm
                     }
                 }
 
-                if(edge.Value.Type == PathType.Chasm)
+                if(edge.Value.Type == PathType.Chasm || edge.Value.IsDestroyed)
                 {
                     if (firstWater == -1)
                         firstWater = curr.ID;
@@ -191,8 +192,8 @@ public class AStarAlgorithm
 
             priorityQueue_.Sort();
 
-            // If less than minimum, trash it
-            if (curr.ID == destID && priorityQueue_.Count > 0  && curr.Weight < priorityQueue_[0].Weight + priorityQueue_[0].Heuristic)
+            // If no more than minimum, trash it
+            if (curr.ID == destID && priorityQueue_.Count > 0  && curr.Weight <= priorityQueue_[0].Weight + priorityQueue_[0].Heuristic)
                 priorityQueue_.Clear();
         }
 
@@ -241,7 +242,7 @@ public class AStarAlgorithm
                 if (visitedNodes_.ContainsKey(edge.Key))
                     continue;
 
-                if (edge.Value.Type == PathType.Chasm)
+                if (edge.Value.Type == PathType.Chasm || edge.Value.IsDestroyed)
                 {
                     if (firstCockblock == -1)
                         firstCockblock = curr.ID;
@@ -254,8 +255,8 @@ public class AStarAlgorithm
 
             priorityQueue_.Sort();
 
-            // If less than minimum, trash it
-            if (curr.ID == destID && priorityQueue_.Count > 0  && curr.Weight < priorityQueue_[0].Weight + priorityQueue_[0].Heuristic)
+            // If no more than minimum, trash it
+            if (curr.ID == destID && priorityQueue_.Count > 0  && curr.Weight <= priorityQueue_[0].Weight + priorityQueue_[0].Heuristic)
                 priorityQueue_.Clear();
         }
 
@@ -311,7 +312,7 @@ public class AStarAlgorithm
                     continue;
                 }
 
-                if (edge.Value.Type == PathType.Chasm)
+                if (edge.Value.Type == PathType.Chasm || edge.Value.IsDestroyed)
                 {
                     if (firstWater == -1)
                         firstWater = curr.ID;
@@ -324,8 +325,8 @@ public class AStarAlgorithm
 
             priorityQueue_.Sort();
 
-            // If less than minimum, trash it
-            if (curr.ID == destID && priorityQueue_.Count > 0 && curr.Weight < priorityQueue_[0].Weight + priorityQueue_[0].Heuristic)
+            // If no more than minimum, trash it
+            if (curr.ID == destID && priorityQueue_.Count > 0 && curr.Weight <= priorityQueue_[0].Weight + priorityQueue_[0].Heuristic)
                 priorityQueue_.Clear();
         }
 
@@ -371,7 +372,7 @@ public class AStarAlgorithm
                 if (visitedNodes_.ContainsKey(edge.Key))
                     continue;
 
-                if (edge.Value.Type == PathType.Water)
+                if (edge.Value.Type == PathType.Water || edge.Value.IsDestroyed)
                     continue;
 
                 Node node = new Node() { ID = edge.Key, PrevID = curr.ID, Weight = curr.Weight + edge.Value.TimeTaken * edge.Value.FakeTime, Heuristic = heuristicTable_[edge.Key] };
@@ -380,8 +381,8 @@ public class AStarAlgorithm
 
             priorityQueue_.Sort();
 
-            // If less than minimum, trash it
-            if (curr.ID == destID && priorityQueue_.Count > 0 && curr.Weight < priorityQueue_[0].Weight + priorityQueue_[0].Heuristic)
+            // If no more than minimum, trash it
+            if (curr.ID == destID && priorityQueue_.Count > 0 && curr.Weight <= priorityQueue_[0].Weight + priorityQueue_[0].Heuristic)
                 priorityQueue_.Clear();
         }
 

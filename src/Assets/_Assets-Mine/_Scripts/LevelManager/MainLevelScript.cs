@@ -461,6 +461,7 @@ public class MainLevelScript : MonoBehaviour
         technician.InitProbability();
         technician.Seismometer.SetActive(true);
         technician.GoToDestination(VolcanoID);
+        villagers_.Add(technician);
         return technician.gameObject;
     }
 
@@ -674,7 +675,7 @@ public class MainLevelScript : MonoBehaviour
     {
         foreach (VillagerLogic villager in villagers_)
         {
-            if (IsOnMap(villager) && villager.TargetedTruck == null && !villager.IsStupid &&
+            if (IsOnMap(villager) && villager.TargetedTruck == null && !villager.IsStupid && !villager.IsTechnician &&
                 InRadius(villager, truck.transform.position, EscapeTruckLogic.SCAN_RADIUS))
             {
                 truck.AddVillager(villager);
@@ -698,7 +699,7 @@ public class MainLevelScript : MonoBehaviour
     {
         foreach (VillagerLogic villager in villagers_)
         {
-            if (IsOnMap(villager) && !villager.IsStupid && !truck.ContainsVillager(villager) && !truck.CapIsReached &&
+            if (IsOnMap(villager) && !villager.IsStupid && !villager.IsTechnician && !truck.ContainsVillager(villager) && !truck.CapIsReached &&
                 InRadius(villager, truck.transform.position, EscapeTruckLogic.PICK_RADIUS))
             {
                 truck.BoardTruck(villager);
