@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -129,6 +131,8 @@ public class LevelTests
     {
         Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
         SpriteRenderer groundAsh = Object.FindObjectOfType<GroundAshUpdater>().GetComponent<SpriteRenderer>();
+        // the crater gas's particles last its whole travel, from its radius left of -20 to 50 at 0.5 a second
+        Assert.Equal((50.0f + 22.0f) / 0.5f, DisasterController.Instance.CraterGas.RadiusGas.main.duration);
         Play.Do("click Start", "wait 30");
         Assert.Equal(0.0f, groundAsh.color.a);
         Play.Do("wait 12");
@@ -144,6 +148,40 @@ public class LevelTests
         Assert.Contains(Object.FindObjectsOfType<ParticlesController>(), fx => fx.name.StartsWith("Mudflow"));
         Play.Do("wait 30");
         Assert.Equal(1, OddityJukebox.Instance.CurrentTrackIndex);
+    }
+
+    [Fact]
+    public void AFlowForkingAtANodeRunsEachPathOnce()
+    {
+        // each flow forks at node 0 to nodes 1 and 2, and goes on from 1 to 2: three paths, however the two branches end
+        string file = Path.Combine(Play.CopyData(), "Resources/Disaster/Easy/HillVillage.json");
+        try
+        {
+            JsonNode data = JsonNode.Parse(File.ReadAllText(file));
+            foreach (string flow in new[] { "Mudflow", "Pyroflow", "Lavaflow" })
+            {
+                JsonArray paths = data[flow + "Sequences"][0]["Path"].AsArray();
+                string fx = (string)paths[0]["EffectsPrefab"];
+                paths.Clear();
+                foreach (string path in new[] { "0, \"End\": 1", "0, \"End\": 2", "1, \"End\": 2" })
+                {
+                    paths.Add(JsonNode.Parse("{\"Start\": " + path + ", \"EffectsPrefab\": \"" + fx + "\"}"));
+                }
+            }
+            data["PyroflowNodeTable"].AsArray().Add(JsonNode.Parse("{\"ID\": 2, \"Position\": {\"X\": -7, \"Y\": -1, \"Z\": 0}}"));
+            data["LavaflowNodeTable"].AsArray().Add(JsonNode.Parse("{\"ID\": 2, \"Position\": {\"X\": -8, \"Y\": -3, \"Z\": 0}}"));
+            File.WriteAllText(file, data.ToJsonString());
+
+            Play.Start(3);
+            Play.Do("click Start", "wait 130");
+            DisasterController disaster = DisasterController.Instance;
+            Assert.Equal(new[] { 3, 3, 3 },
+                new[] { disaster.MudflowInterpolations.Count, disaster.PyroflowInterpolations.Count, disaster.LavaflowInterpolations.Count });
+        }
+        finally
+        {
+            Play.RestoreData();
+        }
     }
 
     [Fact]

@@ -33,6 +33,20 @@ public class SoundTests
     }
 
     [Fact]
+    public void AStoppedSoundPlaysAgainWhenThePoolHandsItOut()
+    {
+        Play.Start(0);
+        Play.Do("click Difficulty");
+        GameObject click = Assert.Single(Playing("Click"));
+        click.GetComponent<SoundScript>().StopAudio();
+        Play.Do("wait 0.1");
+        Assert.False(click.activeSelf);
+
+        Play.Do("click Easy", "wait 0.1");
+        Assert.Same(click, Assert.Single(Playing("Click")));
+    }
+
+    [Fact]
     public void AnAmbientLoopFadesInThenOutAndIsDestroyedAfterItsDuration()
     {
         Play.Start(0);

@@ -73,6 +73,16 @@ public class ToolTests
     }
 
     [Fact]
+    public void TheGasSensorWarnsOfTheCraterGasAtTheGasHeight()
+    {
+        // the crater gas crosses at y -2 from 40 s and reaches the sensor at (-3, -2) at 70 s, wherever the disaster controller stands
+        StartWith("GasSensor");
+        DisasterController.Instance.transform.position = new Vector3(0.0f, 10.0f, 0.0f);
+        Play.Do("drag GasSensor -3 -2", "wait 74");
+        Assert.Equal(Level.GasSensorFlagColors.Warning, Object.FindObjectOfType<GasSensorLogic>().ScreenSprite.color);
+    }
+
+    [Fact]
     public void ServicesReachTheVillagers()
     {
         StartWith("Education", "Swimming", "Bandana", "Leader", "Truck", "EscapeSign");

@@ -28,7 +28,7 @@ public class CraterGasLogic : GasNodeLogic
         transform.position = pos;
 
         radiusMain_ = RadiusGas.main;
-        radiusMain_.duration = travelDist_ - pos.x / travelSpeed_;
+        radiusMain_.duration = (travelDist_ - pos.x) / travelSpeed_;
 
         ParticleSystem.ShapeModule scaleMod = RadiusGas.shape;
         scaleMod.radius = radius_;

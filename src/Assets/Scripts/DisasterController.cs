@@ -277,7 +277,7 @@ public class DisasterController : MonoBehaviour
                 DisasterController.Instance.AshOverlay.SetAlpha(currDensity_ / 10f);
                 DisasterController.Instance.AshOverlay.SetDensity(currDensity_);
 
-                if (intp >= 1f && !IsEnded)
+                if (intp >= 1f && !IsEnded && nextDensityIndex_ < DensityList.Count - 1)
                 {
                     densityIndex_ = nextDensityIndex_;
                     nextDensityIndex_++;
@@ -728,10 +728,7 @@ public class DisasterController : MonoBehaviour
 
         public void EndInterpolation(int flowIndex)
         {
-            foreach(var kvp in pathDict_[flowIndex])
-            {
-                CreateInterpolation(kvp.Key);
-            }
+            CreateInterpolation(flowIndex);
         }
 
         public void CreateInterpolation(int startIndex)
@@ -752,7 +749,7 @@ public class DisasterController : MonoBehaviour
                 var mi = new MudflowInterpolation();
                 SoundEmitter.Instance.PlaySound("Hazards/LaharStart", 10);
                 SoundEmitter.Instance.PlayAmbient("Lahar", duration_);
-                mi.FlowIndex = startIndex;
+                mi.FlowIndex = kvp.Key;
                 mi.ParentSequence = this;
                 mi.Density = density_;
                 mi.Initialize(nodeDict[startIndex].Position, nodeDict[kvp.Key].Position, flowSpeed_, duration_, 
@@ -1111,10 +1108,7 @@ public class DisasterController : MonoBehaviour
 
         public void EndInterpolation(int flowIndex)
         {
-            foreach (var kvp in pathDict_[flowIndex])
-            {
-                CreateInterpolation(kvp.Key);
-            }
+            CreateInterpolation(flowIndex);
         }
 
         public void CreateInterpolation(int startIndex)
@@ -1129,7 +1123,7 @@ public class DisasterController : MonoBehaviour
             foreach (var kvp in pathDict_[startIndex])
             {
                 var pi = new PyroflowInterpolation();
-                pi.FlowIndex = startIndex;
+                pi.FlowIndex = kvp.Key;
                 pi.ParentSequence = this;
                 pi.Radii.x = innerRadius_;
                 pi.Radii.y = outerRadius_;
@@ -1512,10 +1506,7 @@ public class DisasterController : MonoBehaviour
 
         public void EndInterpolation(int flowIndex)
         {
-            foreach (var kvp in pathDict_[flowIndex])
-            {
-                CreateInterpolation(kvp.Key);
-            }
+            CreateInterpolation(flowIndex);
         }
 
         public void CreateInterpolation(int startIndex)
@@ -1531,7 +1522,7 @@ public class DisasterController : MonoBehaviour
                 SoundEmitter.Instance.PlaySound("Hazards/LavaStart", 10);
                 SoundEmitter.Instance.PlayAmbient("Lava", duration_);
                 var pi = new LavaflowInterpolation();
-                pi.FlowIndex = startIndex;
+                pi.FlowIndex = kvp.Key;
                 pi.ParentSequence = this;
                 pi.Radius = Radius;
                 pi.Initialize(nodeDict[startIndex].Position, nodeDict[kvp.Key].Position, flowSpeed_, duration_,
@@ -1606,7 +1597,7 @@ public class DisasterController : MonoBehaviour
                     DensityList[densityIndex_].Density, DensityList[nextDensityIndex_].Density, 
                     OddityInterpolate.EaseSquareInOut);
                 DisasterController.Instance.RainOverlay.SetDensity(currDensity_);
-                if (intp >= 1f && !IsEnded)
+                if (intp >= 1f && !IsEnded && nextDensityIndex_ < DensityList.Count - 1)
                 {
                     densityIndex_ = nextDensityIndex_;
                     nextDensityIndex_++;

@@ -33,7 +33,7 @@ public class GasSensorLogic : MonoBehaviour
             float combinedRadius = DisasterController.Instance.CraterGas.Radius + SCAN_RADIUS;
             float combinedRadiusSqr = combinedRadius * combinedRadius;
 
-            var gasPos = new Vector2(DisasterController.Instance.CraterGas.transform.position.x, DisasterController.Instance.transform.position.y);
+            var gasPos = new Vector2(DisasterController.Instance.CraterGas.transform.position.x, DisasterController.Instance.CraterGas.transform.position.y);
             var detectorPos = new Vector2(this.transform.position.x, this.transform.position.y);
             var detectorToGas = (detectorPos - gasPos);
 

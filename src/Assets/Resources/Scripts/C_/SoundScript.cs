@@ -14,6 +14,8 @@ public class SoundScript : MonoBehaviour {
 	}
 
     void OnEnable () {
+		isPlaying_ = true;
+		timeElapse_ = 0;
 		audio_.time = 0;
 		audio_.Play ();
 	}

@@ -35,6 +35,9 @@ public class GasNodeLogic : MonoBehaviour
 
         var radiusMain = RadiusGas.main;
         radiusMain.duration = lifetime_;
+
+        var shape = RadiusGas.shape;
+        shape.radius = radius_;
     }
 
     protected virtual void Awake()
