@@ -502,12 +502,10 @@ public class VillagerLogic : MonoBehaviour {
 					destID_ = TargetedTruck.Node.NodeID;
 					waypoints_ = tempWaypoints_;
 				} else {
-					if (waypoints_ == null && pointCounter == MainLevelScript.Instance.EvacPoints.Count) {
-						int destination = minKey;
-						eta_ = eta;
-						waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out minKey, this, startID_, destination);
-						destID_ = destination;
-					}
+					int destination = minKey;
+					eta_ = eta;
+					waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out minKey, this, startID_, destination);
+					destID_ = destination;
 				}
 			} else {
 				foreach (var node in MainLevelScript.Instance.EvacPoints) {
@@ -522,7 +520,7 @@ public class VillagerLogic : MonoBehaviour {
 							waypoints_ = tempWaypoints_;
 							IsWaterStuck = false;
 						} else {
-							if (waypoints_ == null && pointCounter == MainLevelScript.Instance.EvacPoints.Count) {
+							if (eta_ == float.MaxValue && pointCounter == MainLevelScript.Instance.EvacPoints.Count) {
 								int destination = minKey;
 								eta_ = eta;
 								waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out minKey, this, startID_, destination);
@@ -673,7 +671,7 @@ public class VillagerLogic : MonoBehaviour {
 		if (throwTime_ > 0f) {
 			throwTime_ -= Time.deltaTime;
 			if (throwTime_ <= 0f && !HealthIsLow && IsEvacuating && nextWaypoint_ < waypoints_.Count) {
-				currAnim_ = AStarAlgorithm.Instance.GetPathType(waypoints_[nextWaypoint_-1], waypoints_[nextWaypoint_]) != AStarAlgorithm.PathType.Water ? AnimState.Run : AnimState.Swim;
+				currAnim_ = nextWaypoint_ == 0 || AStarAlgorithm.Instance.GetPathType(waypoints_[nextWaypoint_-1], waypoints_[nextWaypoint_]) != AStarAlgorithm.PathType.Water ? AnimState.Run : AnimState.Swim;
 			}
 			return;
 		}
@@ -891,7 +889,7 @@ public class VillagerLogic : MonoBehaviour {
 		}
 		
 		foreach (var removeNode in gasRemoveList_) {
-			gasNodeList_.Remove(removeNode);
+			RemoveGas(removeNode);
 		}
 		gasRemoveList_.Clear();
 	}

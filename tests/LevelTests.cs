@@ -80,6 +80,27 @@ public class LevelTests
     }
 
     [Fact]
+    public void WhoIsSentToATruckPastTheChasmRunsToTheNodeBeforeIt()
+    {
+        // the truck waits on node 8, which only the chasm from node 7 reaches
+        Play.Start(3);
+        Play.Do("click Truck", "click Start", "wait 1", "drag Truck 12 -2");
+        EscapeTruckLogic truck = Object.FindObjectOfType<EscapeTruckLogic>();
+        VillagerLogic villager = Object.FindObjectsOfType<VillagerLogic>().First(v => !v.InBuilding && !v.InSpawner);
+        CowLogic cow = Object.FindObjectOfType<CowLogic>();
+        villager.IsStupid = false;
+        villager.IsSwimmer = true;
+        villager.TargetedTruck = truck;
+        cow.TargetedTruck = truck;
+        villager.Evacuate();
+        cow.Evacuate();
+        Play.Do("wait 50");
+
+        Assert.Equal(7, villager.CurrentNode);
+        Assert.Equal(AStarAlgorithm.Instance.GetNodePosition(7).x, cow.transform.position.x, 2);
+    }
+
+    [Fact]
     public void TheRedZoneOrderOnlyMovesWhatIsLeftOfTheLine()
     {
         Play.Start(3);
@@ -125,6 +146,21 @@ public class LevelTests
     }
 
     [Fact]
+    public void GasHurtsNoMoreOnceOutOfTheCloud()
+    {
+        // the gas node at (-8, -1.5) leaks from 20 s over the weak house: its residents come out through it
+        Play.Start(3);
+        Play.Do("click Start", "wait 20", "click Evacuate", "wait 6");
+        VillagerLogic[] residents = Object.FindObjectsOfType<VillagerLogic>().Where(v => v.BuildingReside == House(-7)).ToArray();
+        float[] before = residents.Select(v => v.Health).ToArray();
+        Play.Do("wait 1");
+
+        Assert.Equal(5, residents.Length);
+        Assert.All(residents, v => Assert.Empty(v.GasList));
+        Assert.All(before.Zip(residents, (health, v) => health - v.Health), loss => Assert.InRange(loss, 0.0f, 1.0f));
+    }
+
+    [Fact]
     public void TheTimelineBringsItsHazards()
     {
         Play.Start(3, difficulty: GameData.DifficultyEnum.Hard);
@@ -163,6 +199,12 @@ public class LevelTests
         WeakHouseOnHard("drag Roof -7 -0.5", "drag Roof -7 -0.5", "drag Reinforce -7 -0.5");
         Assert.Equal(0, EndGameData.Instance.VillagersKilledByCollapseRoof + EndGameData.Instance.PeopleDedInBuildings);
         Assert.False(House(-7).IsDestroyed);
+
+        // called out just before the roof or the house falls, one of the five is out: of the four inside, one lives
+        WeakHouseOnHard("wait 52.8", "click Evacuate");
+        Assert.Equal(3, EndGameData.Instance.VillagersKilledByCollapseRoof);
+        WeakHouseOnHard("drag Roof -7 -0.5", "drag Roof -7 -0.5", "wait 58.5", "click Evacuate");
+        Assert.Equal(3, EndGameData.Instance.PeopleDedInBuildings);
     }
 
     static void WeakHouseOnHard(params string[] drags)

@@ -73,6 +73,22 @@ public class ToolTests
     }
 
     [Fact]
+    public void TheDangerSirenCallsTheEvacuationOnce()
+    {
+        // the observatory raises the siren; sounded again and again, it must not turn the villagers back each time
+        StartWith("Observatory");
+        Play.Do("drag Observatory 4 0.5");
+        for (int i = 0; i < 900; ++i)
+        {
+            Level.CommunityCenter.SoundDanger();
+            Engine.Frame();
+        }
+
+        Assert.True(Level.ShouldEvacuate);
+        Assert.True(EndGameData.Instance.SavedVillagers > 0);
+    }
+
+    [Fact]
     public void ServicesReachTheVillagers()
     {
         StartWith("Education", "Swimming", "Bandana", "Leader", "Truck", "EscapeSign");
@@ -86,6 +102,33 @@ public class ToolTests
         Assert.True(Level.GetNode(3).HasEvacSign);
         Assert.Equal(1, EndGameData.Instance.TruckSent);
         Assert.Equal(8000 - 500 - 400 - 100 - 300 - 600 - 100, Level.Budget);
+    }
+
+    [Fact]
+    public void TheBikeSavesItsBabyAndAStupidVillagerThrowsTheMaskAway()
+    {
+        // a villager drives the bike off node 4, a baby takes the baby seat: both are saved at the evac point
+        StartWith("Bike");
+        Play.Do("drag Bike 0 -2");
+        VillagerLogic[] outside = Object.FindObjectsOfType<VillagerLogic>().Where(v => !v.InBuilding && !v.InSpawner).ToArray();
+        MotorbikeLogic bike = Object.FindObjectOfType<MotorbikeLogic>();
+        outside[0].IsStupid = false;
+        outside[1].IsStupid = false;
+        outside[1].VillagerType = VillagerLogic.VillagerEnum.Baby;
+        bike.BoardBike(outside[0]);
+        bike.BoardBike(outside[1]);
+        Play.Do("wait 20");
+        Assert.True(outside[0].IsSaved);
+        Assert.True(outside[1].IsSaved);
+
+        // a stupid villager handed a mask on its way to its first node throws it, then runs on
+        StartWith("Bandana");
+        VillagerLogic villager = Object.FindObjectsOfType<VillagerLogic>().First(v => !v.InBuilding && !v.InSpawner && v.transform.position.x > 0);
+        villager.IsStupid = true;
+        Play.Do("click Evacuate", "drag Bandana 0 -2");
+        Assert.Equal(villager.AnimationClips.ThrowMaskClip.name, villager.GetComponent<Animator>().CurrentState);
+        Assert.DoesNotContain(Play.Logged("wait 1.5"), line => line.StartsWith("Error"));
+        Assert.Equal(villager.AnimationClips.RunClip.name, villager.GetComponent<Animator>().CurrentState);
     }
 
     [Fact]

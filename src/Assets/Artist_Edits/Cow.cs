@@ -112,14 +112,11 @@ public class CowLogic : MonoBehaviour
       tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out closestCost, out closestID, this, startID_, TargetedTruck.Node.NodeID);
       if (tempWaypoints_[tempWaypoints_.Count - 1] != TargetedTruck.Node.NodeID)
       {
-        if (waypoints_ == null && index == MainLevelScript.Instance.EvacPoints.Count)
-        {
-          //pick the closest node, run to it for now
-          int destID = closestID;
-          eta_ = closestCost;
-          waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out closestID, this, startID_, destID);
-          destID_ = destID;
-        }
+        //pick the closest node, run to it for now
+        int destID = closestID;
+        eta_ = closestCost;
+        waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out closestID, this, startID_, destID);
+        destID_ = destID;
       }
       else
       {
@@ -138,7 +135,7 @@ public class CowLogic : MonoBehaviour
         {
           if (tempWaypoints_[tempWaypoints_.Count - 1] != pair.Value.NodeID)
           {
-            if (waypoints_ == null && index == MainLevelScript.Instance.EvacPoints.Count)
+            if (eta_ == float.MaxValue && index == MainLevelScript.Instance.EvacPoints.Count)
             {
               //pick the closest node, run to it for now
               int destID = closestID;
@@ -163,6 +160,7 @@ public class CowLogic : MonoBehaviour
     nextWaypoint_ = 0;
     startPos_.z = endPos_.z = 0;
     timeToReach_ = (startPos_ - endPos_).magnitude / GameData.Instance.SpeedData.CowSpeed;
+    currAnim_ = AnimState.Run;
   }
 
   public void GoToDestination(int destID)

@@ -285,7 +285,7 @@ public class CommunityCenterLogic : MonoBehaviour
         }
         
 		SoundEmitter.Instance.PlaySound("EG_SFX_Siren", 10);
-        hasWarned_ = true;
+        hasDanger_ = true;
     }
 
     public void CreateSeisPizza()

@@ -232,8 +232,7 @@ public class BuildingLogic : MonoBehaviour
         if(population_ > 0)
         {
             float rand = (float)population_ * BUILDING_COLLAPSE_CASUALTIES;
-            population_ = (int)rand;
-            int deathCount = totalPop_ - population_;
+            int deathCount = population_ - (int)rand;
 
             int counter = 0;
             int index = 0;
@@ -291,8 +290,7 @@ public class BuildingLogic : MonoBehaviour
         if(population_ > 0)
         {
             float rand = (float)population_ * BUILDING_COLLAPSE_CASUALTIES;
-            population_ = (int)rand;
-            int deathCount = totalPop_ - population_;
+            int deathCount = population_ - (int)rand;
 
             int counter = 0;
             int index = 0;
@@ -387,10 +385,9 @@ public class BuildingLogic : MonoBehaviour
                         continue;
                     }
 
-                    population_--;
-
                     if(residents_[i].Intelligent >= evacInt_)
                     {
+                        population_--;
                         residents_[i].Evacuate();
                         break;
                     }
@@ -425,10 +422,9 @@ public class BuildingLogic : MonoBehaviour
                 continue;
             }
 
-            population_--;
-
             if(villager.Intelligent >= evacInt)
             {
+                population_--;
                 villager.Evacuate();
             }
 

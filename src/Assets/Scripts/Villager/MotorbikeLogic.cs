@@ -201,6 +201,7 @@ public class MotorbikeLogic : MonoBehaviour
             }
             else if(!Passengers.BabySit.gameObject.activeInHierarchy)
             {
+                collectedVillagers_.Add(villager);
                 Passengers.BabySit.gameObject.SetActive(true);
                 villager.transform.SetParent(transform);
                 villager.SetAlpha(0);

@@ -289,7 +289,10 @@ public class GameData : MonoBehaviour {
         //Lines are parallel
         //No intersection
         if(det == 0) {
-            if (c1 == f) {
+            Vector2 vec2 = line2End - line2Start;
+            float s0 = Vector2.Dot(lineStart - line2Start, vec2);
+            float s1 = Vector2.Dot(lineEnd - line2Start, vec2);
+            if (d * lineStart.x + e * lineStart.y == f && Mathf.Max(s0, s1) >= 0 && Mathf.Min(s0, s1) <= vec2.sqrMagnitude) {
                 intersection = line2Start;
                 return true;
             }
