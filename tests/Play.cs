@@ -19,8 +19,6 @@ public static class Play
         TutorialManager.CurrentPage = 0;
         // a fresh run holds no prefabs of an earlier run: the ambient loops SoundEmitter keeps by name would be destroyed ones
         ((System.Collections.IDictionary)typeof(SoundEmitter).GetField("ambientDictionary_", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        // nor the A* graph of an earlier level, whose paths would draw on the random numbers
-        typeof(AStarAlgorithm).GetField("instance_", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Player.Start(scene, seed);
         GameData.Instance.ClearTools();
         GameData.Instance.ClearSuggestion();
