@@ -164,7 +164,10 @@ public class BuildingLogic : MonoBehaviour
 
         roof_ += 20.0f;
         roof_ = Mathf.Clamp(roof_, 0.0f, MAX_ROOF);
-        RoofInfo.RoofUpdate();
+        if(RoofInfo != null)
+        {
+            RoofInfo.RoofUpdate();
+        }
     }
 
     public void AddDeath()
