@@ -5,7 +5,7 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// Scene 4, the level editor: each editor saves and loads back its file, the camera drag and the panels (JOBS E1-E5).
+// Scene 4, the level editor: each editor saves and loads back its file, the camera drag and the panels.
 public class EditorTests : IDisposable
 {
     public EditorTests()

@@ -4,7 +4,7 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// Scene 3: the level loads, starts, evacuates, suffers its hazards and ends (JOBS L1-L4, L8, L10).
+// Scene 3: the level loads, starts, evacuates, suffers its hazards and ends.
 public class LevelTests
 {
     static MainLevelScript Level

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Scene 2: the market's villagers, what they say and suggest, and the way on to the level (JOBS K1, K2).
+// Scene 2: the market's villagers, what they say and suggest, and the way on to the level.
 public class MarketTests
 {
     static MarketVillagerScript[] Villagers()

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The level's pause panel: pause, fast-forward and the choices behind the confirmation (JOBS L9).
+// The level's pause panel: pause, fast-forward and the choices behind the confirmation.
 public class PauseTests
 {
     static GamePanelScript Panel

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 // The shared pieces and prototypes of the sandbox (scene 5) and the level: transition, time, effects, scene registration,
-// path table, tile flow, small behaviours and GameData's scans (JOBS C1-C5).
+// path table, tile flow, small behaviours and GameData's scans.
 public class SharedTests
 {
     static GameObject[] ActiveDust()

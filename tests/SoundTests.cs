@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Sound: pooled effects, ambient loops, the jukebox and the vehicles' sounds (JOBS A1).
+// Sound: pooled effects, ambient loops, the jukebox and the vehicles' sounds.
 public class SoundTests
 {
     static GameObject[] Playing(string clip)

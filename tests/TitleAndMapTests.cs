@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Scenes 0 and 1: the title's difficulty and start, the map's regions, levels and tutorial gates (JOBS T1, M1, M2).
+// Scenes 0 and 1: the title's difficulty and start, the map's regions, levels and tutorial gates.
 public class TitleAndMapTests
 {
     static LevelSelectionScript Map

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The toolbox and the toolkit's tools dragged onto the level (JOBS L2, L5-L7).
+// The toolbox and the toolkit's tools dragged onto the level.
 public class ToolTests
 {
     static MainLevelScript Level

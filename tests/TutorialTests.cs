@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The tutorial's pages from the title through map, market and level to its conclusion (JOBS U1).
+// The tutorial's pages from the title through map, market and level to its conclusion.
 public class TutorialTests
 {
     static TutorialPanelScript Panel
