@@ -489,29 +489,29 @@ public class VillagerLogic : MonoBehaviour {
 			
 			startID_ = MainLevelScript.Instance.FindClosestNode(transform.position);
 			currNode_ = startID_;
-			int minKey;
+			int firstBlocked;
 			AStarAlgorithm.Instance.GenerateFakeTime(Intelligent, evacSignList_);
 			
 			
 			int pointCounter = 0;
 			if (TargetedTruck != null) {
-				tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta, out minKey, this, startID_, TargetedTruck.Node.NodeID);
+				tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta, out firstBlocked, this, startID_, TargetedTruck.Node.NodeID);
 
 				if (tempWaypoints_[tempWaypoints_.Count - 1] == TargetedTruck.Node.NodeID) {
 					eta_ = eta;
 					destID_ = TargetedTruck.Node.NodeID;
 					waypoints_ = tempWaypoints_;
 				} else {
-					int destination = minKey;
+					int destination = firstBlocked;
 					eta_ = eta;
-					waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out minKey, this, startID_, destination);
+					waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out firstBlocked, this, startID_, destination);
 					destID_ = destination;
 				}
 			} else {
 				foreach (var node in MainLevelScript.Instance.EvacPoints) {
 					++pointCounter;
 				
-					tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta, out minKey, this, startID_, node.Value.NodeID);
+					tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta, out firstBlocked, this, startID_, node.Value.NodeID);
 				
 					if (eta_ > eta) {
 						if (tempWaypoints_[tempWaypoints_.Count - 1] == node.Value.NodeID) {
@@ -521,9 +521,9 @@ public class VillagerLogic : MonoBehaviour {
 							IsWaterStuck = false;
 						} else {
 							if (eta_ == float.MaxValue && pointCounter == MainLevelScript.Instance.EvacPoints.Count) {
-								int destination = minKey;
+								int destination = firstBlocked;
 								eta_ = eta;
-								waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out minKey, this, startID_, destination);
+								waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out firstBlocked, this, startID_, destination);
 								destID_ = destination;
 								IsWaterStuck = true;
 							}
@@ -552,11 +552,11 @@ public class VillagerLogic : MonoBehaviour {
 		startID_ = MainLevelScript.Instance.FindClosestNode(transform.position);
 		AStarAlgorithm.Instance.GenerateFakeTime(Intelligent, evacSignList_);
 		
-		int minKey;
-		waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out minKey, this, startID_, destID_);
+		int firstBlocked;
+		waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out firstBlocked, this, startID_, destID_);
 		if (waypoints_[waypoints_.Count - 1] != destID_) {
-			destID_ = minKey;
-			waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out minKey, this, startID_, destID_);
+			destID_ = firstBlocked;
+			waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out firstBlocked, this, startID_, destID_);
 		}
 
 		timeElapse_ = 0f;
@@ -733,20 +733,20 @@ public class VillagerLogic : MonoBehaviour {
 		
 		if (!HealthIsLow) {
 			// Normal health decreasing.
-			float health = Time.deltaTime * (StartDecay ? GameData.Instance.VillagerData.DefaultDecay : 0f);
-			Health -= health;
-			DamageTracker.DamageList[(int)DamageTrackerParam.DamageEnum.Exhaustion] += health;
+			float damage = Time.deltaTime * (StartDecay ? GameData.Instance.VillagerData.DefaultDecay : 0f);
+			Health -= damage;
+			DamageTracker.DamageList[(int)DamageTrackerParam.DamageEnum.Exhaustion] += damage;
 			
 			// Calculate pyroclastic burn
-			health = Time.deltaTime * (pyroDOT_.Duration > 0f ? PyroDOTParam.DOT : 0f);
-			Health -= health;
-			DamageTracker.DamageList[(int)DamageTrackerParam.DamageEnum.Pyro] += health;
+			damage = Time.deltaTime * (pyroDOT_.Duration > 0f ? PyroDOTParam.DOT : 0f);
+			Health -= damage;
+			DamageTracker.DamageList[(int)DamageTrackerParam.DamageEnum.Pyro] += damage;
 			
 			// Calculate general gas
 			if (!ParamedicAided) {
-				health = Time.deltaTime * (DisasterController.Instance.VillagerDOT * (IsMasked ? 0.5f : 1f) + (highestGasNode_ != null ? highestGasNode_.DamageOverTime : 0));
-				Health -= health;
-				DamageTracker.DamageList[(int)DamageTrackerParam.DamageEnum.Gas] += health;
+				damage = Time.deltaTime * (DisasterController.Instance.VillagerDOT * (IsMasked ? 0.5f : 1f) + (highestGasNode_ != null ? highestGasNode_.DamageOverTime : 0));
+				Health -= damage;
+				DamageTracker.DamageList[(int)DamageTrackerParam.DamageEnum.Gas] += damage;
 			}
 			
 			if (HealthIsLow) {

@@ -17,7 +17,7 @@ public class CowLogic : MonoBehaviour
     Idle, Run, Swim, Faint, PENDING, TOTAL
   }
 
-  private const float COW_SPEED = 1f;
+  private const float COW_INTELLIGENCE = 1f;
 
   public AnimationParam AnimationClips;
   public const float STUBBORN_RADIUS = 1f;
@@ -104,7 +104,7 @@ public class CowLogic : MonoBehaviour
     startID_ = MainLevelScript.Instance.FindClosestNode(transform.position);
     int index = 0;
 
-    AStarAlgorithm.Instance.GenerateFakeTime(COW_SPEED);
+    AStarAlgorithm.Instance.GenerateFakeTime(COW_INTELLIGENCE);
 
     if (TargetedTruck != null)
     {
@@ -169,7 +169,7 @@ public class CowLogic : MonoBehaviour
     destID_ = destID;
     startID_ = MainLevelScript.Instance.FindClosestNode(transform.position);
 
-    AStarAlgorithm.Instance.GenerateFakeTime(COW_SPEED);
+    AStarAlgorithm.Instance.GenerateFakeTime(COW_INTELLIGENCE);
 
     waypoints_ = AStarAlgorithm.Instance.CalculateOptimal(out eta_, out closestID, this, startID_, destID_);
 
@@ -281,7 +281,7 @@ public class CowLogic : MonoBehaviour
     else
     {
       //damages over time
-      Health -= Time.deltaTime * (((pyroDOT_.Duration > 0) ? 3f : 0)
+      Health -= Time.deltaTime * (((pyroDOT_.Duration > 0) ? VillagerLogic.PyroDOTParam.DOT : 0)
         + DisasterController.Instance.VillagerDOT
         + ((highestGasNode_ != null) ? highestGasNode_.DamageOverTime : 0));
 

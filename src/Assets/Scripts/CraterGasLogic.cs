@@ -30,8 +30,8 @@ public class CraterGasLogic : GasNodeLogic
         radiusMain_ = RadiusGas.main;
         radiusMain_.duration = (travelDist_ - pos.x) / travelSpeed_;
 
-        ParticleSystem.ShapeModule scaleMod = RadiusGas.shape;
-        scaleMod.radius = radius_;
+        ParticleSystem.ShapeModule shapeMod = RadiusGas.shape;
+        shapeMod.radius = radius_;
 
         ParticleSystem.EmissionModule emitMod = RadiusGas.emission;
         ParticleSystem.MinMaxCurve emitCurve = emitMod.rateOverTime;

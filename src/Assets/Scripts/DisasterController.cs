@@ -481,8 +481,8 @@ public class DisasterController : MonoBehaviour
                     break;
                 case ParticleSystemCurveMode.TwoConstants:
                     velocity = ps.velocityOverLifetime.x.constantMin;
-                    var velocity1 = ps.velocityOverLifetime.x.constantMax;
-                    endLifetime_ = distance_ / (velocity1 * 0.5f);
+                    var maxVelocity = ps.velocityOverLifetime.x.constantMax;
+                    endLifetime_ = distance_ / (maxVelocity * 0.5f);
                     break;
             }
 
@@ -573,9 +573,9 @@ public class DisasterController : MonoBehaviour
 
         public void Update()
         {
-            foreach(var imp in mudSeqList_)
+            foreach(var msp in mudSeqList_)
             {
-                imp.Update();
+                msp.Update();
             }
         }
     }
@@ -854,8 +854,8 @@ public class DisasterController : MonoBehaviour
                     break;
                 case ParticleSystemCurveMode.TwoConstants:
                     velocity = ps.velocityOverLifetime.x.constantMin;
-                    var velocity1 = ps.velocityOverLifetime.x.constantMax;
-                    endLifetime_ = distance_ / (velocity1 * 0.5f);
+                    var maxVelocity = ps.velocityOverLifetime.x.constantMax;
+                    endLifetime_ = distance_ / (maxVelocity * 0.5f);
                     break;
             }
 
@@ -1889,8 +1889,8 @@ public class DisasterController : MonoBehaviour
                         Vector2 scl = new Vector2(rSeq[i]["Scale"]["X"].f, rSeq[i]["Scale"]["Y"].f);
                         rockSeq_.RockSet.Add(new RockParam(pos, scl,
                         rSeq[i]["Radius"].f, rSeq[i]["FallTime"].f,
-                        rSeq[i].HasField("BoulderMagnitude") ? rSeq[i]["BoulderMagnitude"].f : 0.2f,
-                        rSeq[i].HasField("BoulderShakeDuration") ? rSeq[i]["BoulderShakeDuration"].f : 0.5f));
+                        rSeq[i].HasField("BoulderMagnitude") ? rSeq[i]["BoulderMagnitude"].f : FallingRockScript.ROCK_SCREEN_SHAKE_MAGNITUDE,
+                        rSeq[i].HasField("BoulderShakeDuration") ? rSeq[i]["BoulderShakeDuration"].f : FallingRockScript.ROCK_SCREEN_SHAKE_DURATION));
                     }
                 }
 
@@ -2079,15 +2079,15 @@ public class DisasterController : MonoBehaviour
         }
         DelayedMudflowList.Clear();
 
-        foreach (var dmp in DelayedPyroflowList)
+        foreach (var dpi in DelayedPyroflowList)
         {
-            PyroflowInterpolations.Add(dmp);
+            PyroflowInterpolations.Add(dpi);
         }
         DelayedPyroflowList.Clear();
 
-        foreach (var dfp in DelayedLavaflowList)
+        foreach (var dli in DelayedLavaflowList)
         {
-            LavaflowInterpolations.Add(dfp);
+            LavaflowInterpolations.Add(dli);
         }
         DelayedLavaflowList.Clear();
 #endregion
@@ -2106,11 +2106,11 @@ public class DisasterController : MonoBehaviour
         if (MainLevelScript.Instance.EarlyWarningEnabled)
         {
             List<SirenTimerParam> cleanupList = new List<SirenTimerParam>();
-            foreach (var ewf2 in earlyWarnFrames_)
+            foreach (var frame in earlyWarnFrames_)
             {
-                if (ewf2.StartTime <= timeElapse_)
+                if (frame.StartTime <= timeElapse_)
                 {
-                    if (ewf2.IsSevere)
+                    if (frame.IsSevere)
                     {
                         MainLevelScript.Instance.CommunityCenter.SoundDanger();
                     }
@@ -2118,13 +2118,13 @@ public class DisasterController : MonoBehaviour
                     {
                         MainLevelScript.Instance.CommunityCenter.SoundWarn();
                     }
-                    cleanupList.Add(ewf2);
+                    cleanupList.Add(frame);
                 }
             }
 
-            foreach (var ewf3 in cleanupList)
+            foreach (var frame in cleanupList)
             {
-                earlyWarnFrames_.Remove(ewf3);
+                earlyWarnFrames_.Remove(frame);
             }
         }
     }

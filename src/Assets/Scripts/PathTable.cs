@@ -101,22 +101,22 @@ public class PathTable : MonoBehaviour {
 
 	void CalculateOptimal(PathNode start)	// Dijkstra's solution
 	{
-		HashSet<PathNode> hash = new HashSet<PathNode>();
+		HashSet<PathNode> visited = new HashSet<PathNode>();
 		HashSet<PathNode> queueHash = new HashSet<PathNode>();
 
 		var q = new List<PathNode> ();
-		PathNode currentPath = start;
+		PathNode currentNode = start;
 		float lastDistance = 0f;
 
-		while(hash.Count < nodes_.Count) {
-			hash.Add(currentPath);
+		while(visited.Count < nodes_.Count) {
+			visited.Add(currentNode);
 
-			foreach(KeyValuePair<PathNode, Path> P in pathDict_[currentPath]) {
-				if(hash.Contains(P.Key)) continue;
-				if(P.Value.Start == currentPath) {
+			foreach(KeyValuePair<PathNode, Path> P in pathDict_[currentNode]) {
+				if(visited.Contains(P.Key)) continue;
+				if(P.Value.Start == currentNode) {
 					if(lastDistance + P.Value.TimeTaken < start.Adjacency[P.Value.End].TimeTaken) {
 						P.Value.End.CurrentTime = lastDistance + P.Value.TimeTaken;
-						start.Adjacency[P.Value.End].Previous = currentPath;
+						start.Adjacency[P.Value.End].Previous = currentNode;
 						start.Adjacency[P.Value.End].TimeTaken = P.Value.End.CurrentTime;
 						if(queueHash.Add(P.Value.End)) {	// queued once: its time above is the shortest found
 							q.Add(P.Value.End);
@@ -126,7 +126,7 @@ public class PathTable : MonoBehaviour {
 				else {
 					if(lastDistance + P.Value.TimeTaken < start.Adjacency[P.Value.Start].TimeTaken) {
 						P.Value.Start.CurrentTime = lastDistance + P.Value.TimeTaken;
-						start.Adjacency[P.Value.Start].Previous = currentPath;
+						start.Adjacency[P.Value.Start].Previous = currentNode;
 						start.Adjacency[P.Value.Start].TimeTaken = P.Value.Start.CurrentTime;
 						if(queueHash.Add(P.Value.Start)) {	// queued once: its time above is the shortest found
 							q.Add(P.Value.Start);
@@ -137,8 +137,8 @@ public class PathTable : MonoBehaviour {
 
 			q.Sort((x,y) => x.CurrentTime.CompareTo(y.CurrentTime));	// This might be expensive but we only do this when we level start and generally graph is small = Dijkstra no help
 			if(q.Count > 0) {
-				currentPath = q[0];
-				lastDistance = currentPath.CurrentTime;
+				currentNode = q[0];
+				lastDistance = currentNode.CurrentTime;
 				q.RemoveAt(0);
 			}
 			else

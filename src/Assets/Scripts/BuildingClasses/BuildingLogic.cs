@@ -13,7 +13,7 @@ public class BuildingLogic : MonoBehaviour
     private const float         EARTHQUAKE_EVAC_INT = 50.0f;
     private const float         MAX_INTEGRITY = 100.0f;
     private const float         MAX_ROOF = 100.0f;
-    private const float         BUILDING_COLLAPSE_CASUALTIES = 0.3f;
+    private const float         BUILDING_COLLAPSE_SURVIVORS = 0.3f;
 
     //reference
     public DeathTrackerScript   DeathTracker;
@@ -234,8 +234,8 @@ public class BuildingLogic : MonoBehaviour
         //dedz
         if(population_ > 0)
         {
-            float rand = (float)population_ * BUILDING_COLLAPSE_CASUALTIES;
-            int deathCount = population_ - (int)rand;
+            float survivors = population_ * BUILDING_COLLAPSE_SURVIVORS;
+            int deathCount = population_ - (int)survivors;
 
             int counter = 0;
             int index = 0;
@@ -292,8 +292,8 @@ public class BuildingLogic : MonoBehaviour
         //dedz
         if(population_ > 0)
         {
-            float rand = (float)population_ * BUILDING_COLLAPSE_CASUALTIES;
-            int deathCount = population_ - (int)rand;
+            float survivors = population_ * BUILDING_COLLAPSE_SURVIVORS;
+            int deathCount = population_ - (int)survivors;
 
             int counter = 0;
             int index = 0;

@@ -14,9 +14,9 @@ public class EditorCamControl : MonoBehaviour, IPointerDownHandler
 
     private void Awake()
     {
-        float camYHalf = BackgroundRatio.rect.width / BackgroundRatio.rect.height * Camera.main.orthographicSize;
+        float backgroundXHalf = BackgroundRatio.rect.width / BackgroundRatio.rect.height * Camera.main.orthographicSize;
         float camXHalf = Camera.main.aspect * Camera.main.orthographicSize;
-        float limit = camYHalf - camXHalf;
+        float limit = backgroundXHalf - camXHalf;
         MinClamp.x = -limit;
         MaxClamp.x = limit;
     }

@@ -52,11 +52,11 @@ public class ParamedicLogic : MonoBehaviour
             paramedic_ = paramedic;
             float optimalDistance = float.MaxValue;
             float distance = float.MaxValue;
-            int waypoints;
+            int firstBlocked;
             startID_ = MainLevelScript.Instance.FindClosestNode(paramedic.transform.position);
             foreach (var nodes in MainLevelScript.Instance.EvacPoints)
             {
-                tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimalReal(out optimalDistance, out waypoints,
+                tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimalReal(out optimalDistance, out firstBlocked,
                                                                               startID_, nodes.Value.NodeID, false);
                 if (distance > optimalDistance)
                 {
@@ -82,8 +82,7 @@ public class ParamedicLogic : MonoBehaviour
         {
             timeElapse_ += Time.deltaTime;
             float t = Mathf.Clamp01(timeElapse_ / timeToReach_);
-            var bp = new InterpolationFn(OddityInterpolate.Linear);
-            Vector3 result = OddityInterpolate.Interpolate(t, startPos_, endPos_, bp);
+            Vector3 result = OddityInterpolate.Interpolate(t, startPos_, endPos_, OddityInterpolate.Linear);
             result.z = paramedic_.transform.position.z;
             paramedic_.transform.position = result;
 
@@ -205,8 +204,7 @@ public class ParamedicLogic : MonoBehaviour
             {
                 timeElapse_ += Time.deltaTime;
                 float t = Mathf.Clamp01(timeElapse_ / timeToReach_);
-                var bp = new InterpolationFn(OddityInterpolate.Linear);
-                Vector3 result = OddityInterpolate.Interpolate(t, startPos_, endPos_, bp);
+                Vector3 result = OddityInterpolate.Interpolate(t, startPos_, endPos_, OddityInterpolate.Linear);
                 result.z = paramedic_.transform.position.z;
                 paramedic_.transform.position = result;
 

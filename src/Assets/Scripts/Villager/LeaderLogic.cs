@@ -167,10 +167,10 @@ public class LeaderLogic : MonoBehaviour
             var nearestDist = float.MaxValue;
             float totalDist = float.MaxValue;
             startID_ = MainLevelScript.Instance.FindClosestNode(leader_.transform.position);
-            int temp;
+            int firstBlocked;
             foreach (var evacs in MainLevelScript.Instance.EvacPoints)
             {
-                tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimalReal(out nearestDist, out temp,
+                tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimalReal(out nearestDist, out firstBlocked,
                     startID_, evacs.Value.NodeID, false);
                 if (totalDist > nearestDist)
                 {

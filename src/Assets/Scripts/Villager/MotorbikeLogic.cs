@@ -134,14 +134,14 @@ public class MotorbikeLogic : MonoBehaviour
         var nearestDist = float.MaxValue;
         eta_ = float.MaxValue;
         Node.Motorbike = null;
-        int temp = -1;
+        int firstBlocked = -1;
         int Counter = 0;
         int start = MainLevelScript.Instance.FindClosestNode(transform.position);
 
         foreach (var evacs in MainLevelScript.Instance.EvacPoints)
         {
             Counter = Counter + 1;
-            tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimalReal(out nearestDist, out temp, 
+            tempWaypoints_ = AStarAlgorithm.Instance.CalculateOptimalReal(out nearestDist, out firstBlocked, 
                 start, evacs.Value.NodeID, true);
             
             if (eta_ > nearestDist)
@@ -151,12 +151,12 @@ public class MotorbikeLogic : MonoBehaviour
                 {
                     if (waypoints_ == null && Counter == MainLevelScript.Instance.EvacPoints.Count)
                     {
-                        int test2 = temp;
+                        int destination = firstBlocked;
                         eta_ = nearestDist;
-                        waypoints_ = AStarAlgorithm.Instance.CalculateOptimalReal(out eta_, out temp,
-                        Node.NodeID, test2, true);
+                        waypoints_ = AStarAlgorithm.Instance.CalculateOptimalReal(out eta_, out firstBlocked,
+                        Node.NodeID, destination, true);
 
-                        destID_ = test2;
+                        destID_ = destination;
                         nextWaypoint_ = 0;
                         startPos_ = transform.position;
                         endPos_ = transform.position;

@@ -46,17 +46,16 @@ public class SoundEmitter : MonoBehaviour {
                 Resources.Load<GameObject>(AMBIENT_DIR + ambientName));
         }
 
-        GameObject us;
         GameObject ambientObj = ambientDictionary_[ambientName];
-        us = GameManager.Instance.CreateGameObject(ambientObj, Vector3.zero);
+        GameObject ambient = GameManager.Instance.CreateGameObject(ambientObj, Vector3.zero);
 
-        AmbientScript ambientScript = us.GetComponent<AmbientScript>();
+        AmbientScript ambientScript = ambient.GetComponent<AmbientScript>();
         ambientScript.Duration = duration;
         ambientScript.FadeProperty.FadeInDuration = fadeInDuration;
         ambientScript.FadeProperty.FadeOutDuration = fadeOutDuration;
 
-        ambientSet_.Add(us);
-        return us;
+        ambientSet_.Add(ambient);
+        return ambient;
     }
 
 	public void RemoveSound(GameObject obj)

@@ -550,19 +550,19 @@ public class DisasterEditor : MonoBehaviour
 
         if(jsonData.HasField("CraterGas"))
         {
-            var _gasChannel = jsonData["CraterGas"];
+            var _craterGas = jsonData["CraterGas"];
 
-            CraterGas.StartTime = _gasChannel["StartTime"].f;
-            CraterGas.TravelDistance = _gasChannel["TravelDistance"].f;
-            CraterGas.TravelSpeed = _gasChannel["TravelSpeed"].f;
-            CraterGas.Radius = _gasChannel["Radius"].f;
+            CraterGas.StartTime = _craterGas["StartTime"].f;
+            CraterGas.TravelDistance = _craterGas["TravelDistance"].f;
+            CraterGas.TravelSpeed = _craterGas["TravelSpeed"].f;
+            CraterGas.Radius = _craterGas["Radius"].f;
 
-            if (_gasChannel.HasField("DOT"))
+            if (_craterGas.HasField("DOT"))
             {
-                CraterGas.DOT = _gasChannel["DOT"].f;
+                CraterGas.DOT = _craterGas["DOT"].f;
             }
 
-            CraterGas.PositionY = _gasChannel["PositionY"].f;
+            CraterGas.PositionY = _craterGas["PositionY"].f;
         }
 
         if (jsonData.HasField("EarlyWarnFrames"))

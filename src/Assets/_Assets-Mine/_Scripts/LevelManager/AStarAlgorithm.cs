@@ -142,10 +142,10 @@ public class AStarAlgorithm
         }
     }
 
-    public List<int> CalculateOptimal(out float timeTaken, out int firstWater, VillagerLogic villager, int startID, int destID)
+    public List<int> CalculateOptimal(out float timeTaken, out int firstBlocked, VillagerLogic villager, int startID, int destID)
     {
         timeTaken = 0.0f;
-        firstWater = -1;
+        firstBlocked = -1;
         CalculateHeuristic(destID);
 
         priorityQueue_.Clear();
@@ -173,16 +173,16 @@ public class AStarAlgorithm
                 {
                     if(villager.IsStupid || !villager.IsSwimmer)
                     {
-                        if (firstWater == -1)
-                            firstWater = curr.ID;
+                        if (firstBlocked == -1)
+                            firstBlocked = curr.ID;
                         continue;
                     }
                 }
 
                 if(edge.Value.Type == PathType.Chasm || edge.Value.IsDestroyed)
                 {
-                    if (firstWater == -1)
-                        firstWater = curr.ID;
+                    if (firstBlocked == -1)
+                        firstBlocked = curr.ID;
                     continue;
                 }
 
@@ -215,9 +215,9 @@ public class AStarAlgorithm
     }
 
 
-    public List<int> CalculateOptimal(out float timeTaken, out int firstCockblock, CowLogic villager, int startID, int destID)
+    public List<int> CalculateOptimal(out float timeTaken, out int firstBlocked, CowLogic cow, int startID, int destID)
     {
-        firstCockblock = -1;
+        firstBlocked = -1;
         timeTaken = 0.0f;
         CalculateHeuristic(destID);
 
@@ -244,8 +244,8 @@ public class AStarAlgorithm
 
                 if (edge.Value.Type == PathType.Chasm || edge.Value.IsDestroyed)
                 {
-                    if (firstCockblock == -1)
-                        firstCockblock = curr.ID;
+                    if (firstBlocked == -1)
+                        firstBlocked = curr.ID;
                     continue;
                 }
 
@@ -278,10 +278,10 @@ public class AStarAlgorithm
     }
 
 
-    public List<int> CalculateOptimalReal(out float timeTaken, out int firstWater, int startID, int destID, bool isVehicle = false)
+    public List<int> CalculateOptimalReal(out float timeTaken, out int firstBlocked, int startID, int destID, bool isVehicle = false)
     {
         timeTaken = 0.0f;
-        firstWater = -1;
+        firstBlocked = -1;
         CalculateHeuristic(destID);
 
         priorityQueue_.Clear();
@@ -307,15 +307,15 @@ public class AStarAlgorithm
 
                 if (isVehicle && edge.Value.Type == PathType.Water)
                 {
-                    if (firstWater == -1)
-                        firstWater = curr.ID;
+                    if (firstBlocked == -1)
+                        firstBlocked = curr.ID;
                     continue;
                 }
 
                 if (edge.Value.Type == PathType.Chasm || edge.Value.IsDestroyed)
                 {
-                    if (firstWater == -1)
-                        firstWater = curr.ID;
+                    if (firstBlocked == -1)
+                        firstBlocked = curr.ID;
                     continue;
                 }
 

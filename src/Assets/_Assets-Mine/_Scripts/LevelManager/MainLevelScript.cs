@@ -1033,13 +1033,13 @@ public class MainLevelScript : MonoBehaviour
         if (Budget >= cost && toolEvents_[key].Build(WorldPoint(Input.mousePosition)))
         {
             Budget -= cost;
-            SpendBudget(key, cost);
+            RecordSpending(key, cost);
             CountTool(key);
         }
         EndDrag();
     }
 
-    private void SpendBudget(string key, int cost)
+    private void RecordSpending(string key, int cost)
     {
         int index = GameData.Instance.ToolStrings.IndexOf(key);
         if (index < (int)MarketPrefabScript.ToolType.Observatory)
