@@ -74,7 +74,7 @@ public class PathScript : MonoBehaviour {
 			return false;
 
 		AStarAlgorithm.Instance.UpdatePathSpeed (StartID, EndID, GameData.Instance.SpeedData.RoadSpeed, AStarAlgorithm.PathType.Normal);
-		GameObject road = GameObject.Instantiate (MainLevelScript.Instance.ToolPrefabs.RoadPrefab) as GameObject;
+		GameObject road = GameObject.Instantiate (MainLevelScript.Instance.ToolPrefabs.RoadPrefab);
 		road.transform.position = this.transform.position - Vector3.forward * 0.1f;
 		road.transform.rotation = this.transform.rotation;
 		road.transform.localScale = new Vector2 (this.transform.localScale.x, road.transform.localScale.y);
@@ -95,7 +95,7 @@ public class PathScript : MonoBehaviour {
 			return false;
 
 		AStarAlgorithm.Instance.UpdatePathSpeed (StartID, EndID, GameData.Instance.SpeedData.BridgeSpeed, AStarAlgorithm.PathType.Normal);
-		GameObject road = GameObject.Instantiate (MainLevelScript.Instance.ToolPrefabs.BridgePrefab) as GameObject;
+		GameObject road = GameObject.Instantiate (MainLevelScript.Instance.ToolPrefabs.BridgePrefab);
 		road.transform.position = this.transform.position - Vector3.forward * 0.1f;
 		road.transform.rotation = this.transform.rotation;
 		road.transform.localScale = new Vector2 (this.transform.localScale.x + 0.1f, road.transform.localScale.y);
@@ -123,7 +123,7 @@ public class PathScript : MonoBehaviour {
 			return false;
 
 		AStarAlgorithm.Instance.UpdatePathSpeed (StartID, EndID, GameData.Instance.SpeedData.StairsSpeed, AStarAlgorithm.PathType.Normal);
-		GameObject stairs = GameObject.Instantiate (MainLevelScript.Instance.ToolPrefabs.StairsPrefab) as GameObject;
+		GameObject stairs = GameObject.Instantiate (MainLevelScript.Instance.ToolPrefabs.StairsPrefab);
 		StairsLogic stairsLogic = stairs.GetComponent<StairsLogic> ();
 		stairsLogic.StartPosition = AStarAlgorithm.Instance.GetNodePosition (StartID);
 		stairsLogic.EndPosition = AStarAlgorithm.Instance.GetNodePosition (EndID);

@@ -69,7 +69,7 @@ public class TutorialPanelScript : MonoBehaviour
 
     public void SetSpeech(JSONObject obj)
     {
-        int expression = (int)obj["GrillExpression"].AsInt;
+        int expression = obj["GrillExpression"].AsInt;
         string txt = obj["Conversation"].str;
 
         Conversation.text = txt;
@@ -96,7 +96,7 @@ public class TutorialPanelScript : MonoBehaviour
             gObj.GetComponent<AdvanceFingerScript>().TargetInGamePosition = JSONSerializer.LoadPosition(advFingers[i]);
         }
 
-        int buttonCount = (int)obj["Buttons"].AsInt;
+        int buttonCount = obj["Buttons"].AsInt;
         for (int i = 0; i < buttonCount; i++)
         {
             GameObject gObj = Object.Instantiate(TutorialManager.Instance.TheInvisibleButton);

@@ -18,10 +18,10 @@ public class SceneTransition : MonoBehaviour
     private OddityFSM fsm_;
 
     //transition's status
-    public bool IsLoading { get { return fsm_.CurrentState == 1; } }
-    public bool Inactive { get { return fsm_.CurrentState == 2; } }
-    public bool TransitToCover { get { return fsm_.CurrentState == 0 && isCovered_ == false; } }
-    public bool TransitToUncover { get { return fsm_.CurrentState == 0 && isCovered_ == true; } }
+    public bool IsLoading { get { return fsm_.CurrentState == (int)SceneTransitState.Cover; } }
+    public bool Inactive { get { return fsm_.CurrentState == (int)SceneTransitState.Uncover; } }
+    public bool TransitToCover { get { return fsm_.CurrentState == (int)SceneTransitState.Transit && isCovered_ == false; } }
+    public bool TransitToUncover { get { return fsm_.CurrentState == (int)SceneTransitState.Transit && isCovered_ == true; } }
     #endregion
 
     public Vector3 OutPos = new Vector3(0.0f, 10.8f, 0.0f);  //the position when transition is outside of the screen

@@ -55,7 +55,7 @@ public class OddityOrbSystem : MonoBehaviour {
   public void Pop (int amt, float spread = 1.0f) {
     if (amt > childrenOfOrb_.Count) {
       for (int i = 0, n = amt - childrenOfOrb_.Count; i < n; ++i) {
-        GameObject obj = Instantiate (OrbPrefab) as GameObject;
+        GameObject obj = Instantiate (OrbPrefab);
         obj.SetActive (false);
         obj.transform.position = transform.position;
         obj.transform.SetParent (transform);

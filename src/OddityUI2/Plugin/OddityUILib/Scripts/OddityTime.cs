@@ -13,7 +13,7 @@ public class OddityTime  {
     TotalSeconds = totalSeconds;
     Minutes = (int)totalSeconds / 60;
     Seconds = (int)totalSeconds - Minutes * 60;
-    Hours = (int)Minutes / 60;
+    Hours = Minutes / 60;
     Minutes -= Hours * 60;
   }
 
@@ -22,7 +22,7 @@ public class OddityTime  {
     int min = (int)totalSeconds / 60;
     int sec = (int)totalSeconds - min * 60;
     if (inHours) {
-      int hour = (int)min / 60;
+      int hour = min / 60;
       min = min - (hour * 60);
       return (hour <= 0 ? string.Empty : hour + ":") + 
              (min <= 9 ? "0" : string.Empty) + min + ":" +

@@ -71,13 +71,13 @@ public class MarketVillagerScript : MonoBehaviour {
 
         if (TutorialManager.InTutorial)
         {
-            if (TutorialManager.CurrentPage != 5 || villagerIndex_ != 10)
+            if (TutorialManager.CurrentPage != 5 || villagerIndex_ != (int)MarketPrefabScript.SpriteType.Grandma)
                 return;
         }
 		
 		SoundEmitter.Instance.PlaySound("EG2_VOX_" + (UnityEngine.Random.Range(0,11) + 1), 10);
 
-        if(villagerIndex_ == 4)
+        if(villagerIndex_ == (int)MarketPrefabScript.SpriteType.Cow)
             return;
 
         if (TutorialManager.InTutorial)
