@@ -175,9 +175,9 @@ public static class LevelScene
         disaster.AshOverlay.BlackCloudParticle = Particles("BlackCloud", disaster.AshOverlay.transform);
         disaster.AshOverlay.gameObject.SetActive(false);
 
-        disaster.FallingRockList.Add(Sprite("Rock", typeof(FallingRockScript)));
-        disaster.AshPrefabs.Add(Sprite("RoofAsh", typeof(AshAttachScript)));
-        disaster.GroundAshPrefabs.Add(Sprite("GroundAsh", typeof(GroundAshUpdater)));
+        disaster.FallingRockList.Add(SpritePrefab("Rock", typeof(FallingRockScript)));
+        disaster.AshPrefabs.Add(SpritePrefab("RoofAsh", typeof(AshAttachScript)));
+        disaster.GroundAshPrefabs.Add(SpritePrefab("GroundAsh", typeof(GroundAshUpdater)));
         disaster.GroundAshPrefabs[0].GetComponent<SpriteRenderer>().color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
         return disaster;
     }
@@ -190,7 +190,7 @@ public static class LevelScene
     }
 
     // a prefab with placeholder art
-    static GameObject Sprite(string name, params Type[] components)
+    static GameObject SpritePrefab(string name, params Type[] components)
     {
         GameObject prefab = Kit.Prefab(name, components);
         Kit.Renderer(prefab, name);
@@ -200,7 +200,7 @@ public static class LevelScene
     // a moving figure: art, animator, depth from its feet
     static GameObject Walker(string name, params Type[] components)
     {
-        GameObject prefab = Sprite(name, components);
+        GameObject prefab = SpritePrefab(name, components);
         prefab.AddComponent<Animator>();
         prefab.AddComponent<ZUpdater>();
         return prefab;
@@ -211,7 +211,7 @@ public static class LevelScene
     static MainLevelScript.LevelPrefabsParam LevelPrefabs()
     {
         MainLevelScript.LevelPrefabsParam prefabs = new MainLevelScript.LevelPrefabsParam();
-        prefabs.NodePrefab = Sprite("Node", typeof(NodeScript));
+        prefabs.NodePrefab = SpritePrefab("Node", typeof(NodeScript));
         prefabs.PathPrefab = Kit.Prefab("Path", typeof(PathScript));
         prefabs.CowPrefab = Walker("Cow", typeof(CowLogic));
         CowLogic cow = prefabs.CowPrefab.GetComponent<CowLogic>();
@@ -250,13 +250,13 @@ public static class LevelScene
     // the prefabs the level loads by path
     static void LevelAssets()
     {
-        GameObject house = Sprite("House", typeof(BuildingLogic), typeof(ZUpdater));
+        GameObject house = SpritePrefab("House", typeof(BuildingLogic), typeof(ZUpdater));
         BuildingLogic building = house.GetComponent<BuildingLogic>();
         building.RadiusOffset.Offset = new Vector3(0.0f, 0.5f, 0.0f);
         building.DestructionSprite = Kit.Art("HouseRuins");
         Kit.Asset("Prefab/Buildings/House", house);
 
-        GameObject centre = Sprite("CommunityCenter", typeof(CommunityCenterLogic), typeof(ZUpdater));
+        GameObject centre = SpritePrefab("CommunityCenter", typeof(CommunityCenterLogic), typeof(ZUpdater));
         CommunityCenterLogic cc = centre.GetComponent<CommunityCenterLogic>();
         cc.Radius = 1.5f;
         cc.Offset = new Vector3(0.0f, 0.5f, 0.0f);
@@ -281,9 +281,9 @@ public static class LevelScene
         cc.SeismometerPizza = pizza;
         Kit.Asset("Prefab/Buildings/CommunityCenter", centre);
 
-        Kit.Asset("Prefab/PassivePrefabs/Tree", Sprite("Tree", typeof(ZUpdater), typeof(DepthCorrector)));
-        Kit.Asset("Prefab/VolcanoBoat", Sprite("VolcanoBoat", typeof(VolcanoBoatLogic)));
-        Kit.Asset("Prefab/Disaster/Fire/Fire", Sprite("Fire", typeof(FireAttachScript)));
+        Kit.Asset("Prefab/PassivePrefabs/Tree", SpritePrefab("Tree", typeof(ZUpdater), typeof(DepthCorrector)));
+        Kit.Asset("Prefab/VolcanoBoat", SpritePrefab("VolcanoBoat", typeof(VolcanoBoatLogic)));
+        Kit.Asset("Prefab/Disaster/Fire/Fire", SpritePrefab("Fire", typeof(FireAttachScript)));
         foreach (string effect in new[] { "Mudflow", "Pyroflow", "Lava" })
         {
             GameObject fx = Kit.Prefab(effect, typeof(ParticlesController));
@@ -298,19 +298,19 @@ public static class LevelScene
     static MainLevelScript.ToolPrefabsParam ToolPrefabs()
     {
         MainLevelScript.ToolPrefabsParam tools = new MainLevelScript.ToolPrefabsParam();
-        tools.RoadPrefab = Sprite("Road", typeof(ZUpdater), typeof(RoadTiling));
-        tools.BridgePrefab = Sprite("Bridge", typeof(ZUpdater));
-        tools.StairsPrefab = Sprite("Stairs", typeof(ZUpdater), typeof(StairsLogic));
+        tools.RoadPrefab = SpritePrefab("Road", typeof(ZUpdater), typeof(RoadTiling));
+        tools.BridgePrefab = SpritePrefab("Bridge", typeof(ZUpdater));
+        tools.StairsPrefab = SpritePrefab("Stairs", typeof(ZUpdater), typeof(StairsLogic));
         StairsLogic stairs = tools.StairsPrefab.GetComponent<StairsLogic>();
         stairs.Points.Start = new Vector3(-0.5f, -0.5f, 0.0f);
         stairs.Points.End = new Vector3(0.5f, 0.5f, 0.0f);
-        tools.EvacSignPrefab = Sprite("EvacSign");
-        tools.SirenPrefab = Sprite("NodeSiren", typeof(SirenLogic));
-        tools.SaboDamPrefab = Sprite("SaboDam");
+        tools.EvacSignPrefab = SpritePrefab("EvacSign");
+        tools.SirenPrefab = SpritePrefab("NodeSiren", typeof(SirenLogic));
+        tools.SaboDamPrefab = SpritePrefab("SaboDam");
 
         tools.EscapeTruckPrefab = Walker("Truck", typeof(EscapeTruckLogic), typeof(AudioSource), typeof(TruckSound));
         EscapeTruckLogic truck = tools.EscapeTruckPrefab.GetComponent<EscapeTruckLogic>();
-        truck.GenericSpriteObject = Sprite("TruckSeat");
+        truck.GenericSpriteObject = SpritePrefab("TruckSeat");
         truck.AnimationClips.IdleClip = Event(Event(Kit.Clip("TruckIdle"), 0.0f, "TruckIdling"), 0.5f, "TruckReving");
         truck.AnimationClips.MoveClip = Event(Kit.Clip("TruckMove"), 0.0f, "TruckMoving");
         Vehicle(tools.EscapeTruckPrefab, truck.AnimationClips.IdleClip, truck.AnimationClips.MoveClip);
@@ -329,7 +329,7 @@ public static class LevelScene
         tools.MotorbikePrefab.GetComponent<MotorbikeSound>().Idle = AudioClip.Create("BikeIdle", 2.0f);
         tools.MotorbikePrefab.GetComponent<MotorbikeSound>().Move = AudioClip.Create("BikeMove", 2.0f);
 
-        tools.GasSensorPrefab = Sprite("GasSensor", typeof(GasSensorLogic));
+        tools.GasSensorPrefab = SpritePrefab("GasSensor", typeof(GasSensorLogic));
         tools.GasSensorPrefab.GetComponent<GasSensorLogic>().ScreenSprite = Kit.Renderer(Kit.New("Screen", tools.GasSensorPrefab.transform), "GasSensorScreen");
 
         tools.LeaderPrefab = Walker("Leader", typeof(LeaderLogic));

@@ -109,8 +109,8 @@ public class VillagerLogic : MonoBehaviour {
 				timer_ += Time.deltaTime;
 				float t = Mathf.Clamp01(timer_ / eta_);
 				
-				Vector3 node = OddityInterpolate.Interpolate(t, oldPos_, newPos_, OddityInterpolate.Linear);
-				villager_.transform.position = node;
+				Vector3 pos = OddityInterpolate.Interpolate(t, oldPos_, newPos_, OddityInterpolate.Linear);
+				villager_.transform.position = pos;
 				
 				if (t >= 1f) {
 					timer_ = UnityEngine.Random.Range(PATROL_IDLE_MIN, PATROL_IDLE_MAX);
@@ -357,8 +357,8 @@ public class VillagerLogic : MonoBehaviour {
 			color.a = MainLevelScript.Instance.AwarenessCircleColors[0].a * renderer_.color.a;
 			AwarenessCircle.color = color;
 		} else {
-			float stupidRoll = UnityEngine.Random.Range(0f, 1f);
-			if (stupidRoll <= MainLevelScript.Instance.Stupidness) {
+			float roll = UnityEngine.Random.Range(0f, 1f);
+			if (roll <= MainLevelScript.Instance.Stupidness) {
 				IsStupid = true;
 				Intelligent = 1f;
 			} else {
@@ -369,8 +369,8 @@ public class VillagerLogic : MonoBehaviour {
 			AwarenessCircle.color = MainLevelScript.Instance.AwarenessCircleColors[awarenessLevel];
 			
 			if (!IsStupid) {
-				stupidRoll = UnityEngine.Random.Range(0f, 1f);
-				if (stupidRoll <= MainLevelScript.Instance.NaturalSwimmer) {
+				roll = UnityEngine.Random.Range(0f, 1f);
+				if (roll <= MainLevelScript.Instance.NaturalSwimmer) {
 					IsSwimmer = true;
 				}
 			}
@@ -807,9 +807,9 @@ public class VillagerLogic : MonoBehaviour {
 		
 		float t = Mathf.Clamp01(timeElapse_ / timeToReach_);
 		
-		Vector3 node = OddityInterpolate.Interpolate(t, startPos_, endPos_, OddityInterpolate.Linear);
-		node.z = transform.position.z;
-		transform.position = node;
+		Vector3 pos = OddityInterpolate.Interpolate(t, startPos_, endPos_, OddityInterpolate.Linear);
+		pos.z = transform.position.z;
+		transform.position = pos;
 		
 		evacAccelerationTime_ -= Time.deltaTime;
 		

@@ -285,10 +285,10 @@ public class LeaderLogic : MonoBehaviour
             {
                 timeElapse_ = 0;
                 startPos_ = leader_.transform.position;
-                var temp_a = (Vector2)(targetVillager_.transform.position - startPos_);
-                temp_a.Normalize();
-                var temp_b = (Vector2)targetVillager_.transform.position;
-                endPos_ = temp_b - temp_a * 0.1f;
+                var dir = (Vector2)(targetVillager_.transform.position - startPos_);
+                dir.Normalize();
+                var targetPos = (Vector2)targetVillager_.transform.position;
+                endPos_ = targetPos - dir * 0.1f;
                 startPos_.z = endPos_.z = 0;
 
                 timeToReach_ = (startPos_ - endPos_).magnitude / LEADER_SPEED;
@@ -300,10 +300,10 @@ public class LeaderLogic : MonoBehaviour
             {
                 timeElapse_ = 0;
                 startPos_ = leader_.transform.position;
-                var temp_a = (Vector2)(targetCow_.transform.position - startPos_);
-                temp_a.Normalize();
-                var temp_b = (Vector2)targetCow_.transform.position;
-                endPos_ = temp_b - temp_a * 0.1f;
+                var dir = (Vector2)(targetCow_.transform.position - startPos_);
+                dir.Normalize();
+                var targetPos = (Vector2)targetCow_.transform.position;
+                endPos_ = targetPos - dir * 0.1f;
                 startPos_.z = endPos_.z = 0;
 
                 timeToReach_ = (startPos_ - endPos_).magnitude / LEADER_SPEED;
