@@ -44,7 +44,7 @@ public class EditorBuildingScript : EditorPrefabScript
     public float Roof = 100;
     public int Population = 15;
 
-    public string Directory
+    public override string Directory
     {
         get
         {
@@ -181,6 +181,14 @@ public class EditorPrefabScript : MonoBehaviour
     public PrefabType Type;
     public string PrefabName = "BuildingTest";
     protected SpriteRenderer renderer_;
+
+    public virtual string Directory
+    {
+        get
+        {
+            return PASSIVE_DIR + PrefabName;
+        }
+    }
     
 	protected virtual void Awake ()
     {
@@ -211,7 +219,7 @@ public class EditorPrefabScript : MonoBehaviour
         JSONObject posJson = obj["Position"];
         Vector3 pos = new Vector3(posJson["X"].f, posJson["Y"].f);
         this.transform.position = pos;
-        GameObject fab = GameData.RetrievePrefab((this is EditorBuildingScript || this is EditorSpawnerScript ? EditorBuildingScript.BUILDING_DIR : PASSIVE_DIR) + PrefabName);
+        GameObject fab = GameData.RetrievePrefab(Directory);
         if (fab != null)
         {
             var zUpdate = this.GetComponent<ZUpdater>();
@@ -269,7 +277,7 @@ public class EditorSpawnerScript : EditorPrefabScript
     [Range(0, 1)]
     public float OutsiderRatio = 1;
 
-    public string Directory
+    public override string Directory
     {
         get
         {
